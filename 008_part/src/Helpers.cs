@@ -12,7 +12,10 @@ public class Tuples
     public static object parse(string s, object o)
     {
         // The target type comes from the runtime type of the value the slot already holds. Text is
-        // converted to that type, not to a type guessed from the text.
+        // converted to that type, not to a type guessed from the text; an empty (null) slot keeps
+        // the text as it is.
+        if (o == null) return s;
+
         switch (o.GetType().Name)
         {
             case "Boolean": return bool.Parse(s);
@@ -416,7 +419,7 @@ public struct SqlPair : INullable, IBinarySerialize
     {
         // The parts are joined with ", ", so the output has a space after each comma, which
         // assign_s does not strip.
-        return value1.ToString() + ", " + value2.ToString();
+        return value1 + ", " + value2;
     }
 
     /// <summary>
@@ -551,7 +554,7 @@ public struct SqlTriple : INullable, IBinarySerialize
 
     public override string ToString()
     {
-        return value1.ToString() + ", " + value2.ToString() + ", " + value3.ToString();
+        return value1 + ", " + value2 + ", " + value3;
     }
 
     public bool IsNull
@@ -689,7 +692,7 @@ public struct SqlQuad : INullable, IBinarySerialize
 
     public override string ToString()
     {
-        return value1.ToString() + ", " + value2.ToString() + ", " + value3.ToString() + ", " + value4.ToString();
+        return value1 + ", " + value2 + ", " + value3 + ", " + value4;
     }
 
     public bool IsNull
@@ -843,7 +846,7 @@ public struct SqlQuintuple : INullable, IBinarySerialize
 
     public override string ToString()
     {
-        return value1.ToString() + ", " + value2.ToString() + ", " + value3.ToString() + ", " + value4.ToString() + ", " + value5.ToString();
+        return value1 + ", " + value2 + ", " + value3 + ", " + value4 + ", " + value5;
     }
 
     public bool IsNull
