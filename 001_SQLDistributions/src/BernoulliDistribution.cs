@@ -30,12 +30,11 @@ public class BernoulliDistribution : Distribution, INullable, IBinarySerialize
     }
 
     /// <summary>
-    /// Marked as a mutator so SQL Server allows it to be called on a stored value. Its body is
-    /// empty, so it has no effect.
+    /// Marked as a mutator so SQL Server allows it to be called on a stored value.
     /// </summary>
     [SqlMethod(IsMutator=true)]
     public override void randomize()
-    { }
+    { base.randomize(); }
 
     /// <summary>
     /// Each instance method checks the licence key before delegating to the base class. It is

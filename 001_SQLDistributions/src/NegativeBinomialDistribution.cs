@@ -178,121 +178,121 @@ public class NegativeBinomialDistribution : Distribution, INullable, IBinarySeri
 	/// becomes 18446744073709551615 trials.
 	/// </summary>
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _pdf(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).pdf(x); }
+	public static SqlDouble _pdf(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).pdf(x); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _cdf(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).cdf(x); }
+	public static SqlDouble _cdf(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).cdf(x); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _cdfc(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).cdfc(x); }
+	public static SqlDouble _cdfc(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).cdfc(x); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _quantile(SqlDouble p, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).quantile(p); }
+	public static SqlDouble _quantile(SqlDouble p, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).quantile(p); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _quantilec(SqlDouble q, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).quantilec(q); }
+	public static SqlDouble _quantilec(SqlDouble q, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).quantilec(q); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _hazard(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).hazard(x); }
+	public static SqlDouble _hazard(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).hazard(x); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _chf(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).chf(x); }
+	public static SqlDouble _chf(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).chf(x); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _mean(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).mean(); }
+	public static SqlDouble _mean(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).mean(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _mode(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).mode(); }
+	public static SqlDouble _mode(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).mode(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _median(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).median(); }
+	public static SqlDouble _median(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).median(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _var(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).var(); }
+	public static SqlDouble _var(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).var(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _stdev(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).stdev(); }
+	public static SqlDouble _stdev(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).stdev(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _skew(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).skew(); }
+	public static SqlDouble _skew(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).skew(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _kurt(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).kurt(); }
+	public static SqlDouble _kurt(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).kurt(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _kurt_xs(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).kurt_xs(); }
+	public static SqlDouble _kurt_xs(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).kurt_xs(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _rand(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).rand(); }
+	public static SqlDouble _rand(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).rand(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _range_from(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).range_from(); }
+	public static SqlDouble _range_from(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).range_from(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _range_to(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).range_to(); }
+	public static SqlDouble _range_to(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).range_to(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _support_from(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).support_from(); }
+	public static SqlDouble _support_from(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).support_from(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _support_to(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).support_to(); }
+	public static SqlDouble _support_to(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).support_to(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _pdf_max(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).pdf_max(); }
+	public static SqlDouble _pdf_max(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).pdf_max(); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _pdf_min(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).pdf_min(); }
+	public static SqlDouble _pdf_min(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).pdf_min(); }
 
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _pdf_inv(SqlDouble p, SqlBoolean RHS, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).pdf_inv(p, RHS); }
+	public static SqlDouble _pdf_inv(SqlDouble p, SqlBoolean RHS, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).pdf_inv(p, RHS); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _percentile(SqlDouble p, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong) n.Value, (double)(ulong)pp.Value).percentile(p); }
+	public static SqlDouble _percentile(SqlDouble p, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong) n.Value, pp.Value).percentile(p); }
 	
 	[SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
-	public static SqlDouble _percentilerank(SqlDouble x, SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).percentilerank(x); }
+	public static SqlDouble _percentilerank(SqlDouble x, SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).percentilerank(x); }
 	
-	public static SqlBoolean _symmetric(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).symmetric(); }
-	public static SqlBoolean _unimodal(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).unimodal(); }
-	public static SqlBoolean _discrete(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).discrete(); }
-	public static SqlBoolean _inverted(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).inverted(); }
-	public static SqlBoolean _strictly_increasing(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).strictly_increasing(); }
-	public static SqlBoolean _strictly_decreasing(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).strictly_decreasing(); }
-	public static SqlBoolean _discontinuous_on_left(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).discontinuous_on_left(); }
-	public static SqlBoolean _discontinuous_on_right(SqlInt64 n, SqlInt64 pp)
-		{ return new NegativeBinomialDistribution((ulong)n.Value, (double)(ulong)pp.Value).discontinuous_on_right(); }
+	public static SqlBoolean _symmetric(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).symmetric(); }
+	public static SqlBoolean _unimodal(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).unimodal(); }
+	public static SqlBoolean _discrete(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).discrete(); }
+	public static SqlBoolean _inverted(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).inverted(); }
+	public static SqlBoolean _strictly_increasing(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).strictly_increasing(); }
+	public static SqlBoolean _strictly_decreasing(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).strictly_decreasing(); }
+	public static SqlBoolean _discontinuous_on_left(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).discontinuous_on_left(); }
+	public static SqlBoolean _discontinuous_on_right(SqlInt64 n, SqlDouble pp)
+		{ return new NegativeBinomialDistribution((ulong)n.Value, pp.Value).discontinuous_on_right(); }
 	
 	public override string ToString()
 	{

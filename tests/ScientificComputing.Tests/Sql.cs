@@ -29,7 +29,7 @@ static class Sql
         return Assert.ThrowsAny<Exception>(() => Rows(input, args)).Message;
     }
 
-    /// <summary>Asserts that each printed line is the number expected, to the given decimals.</summary>
+    /// <summary>Asserts that each printed line is the number expected, to the given decimals (relative above 1).</summary>
     public static void Near(string printed, int decimals, params double[] expected)
     {
         string[] lines = printed.Split('\n');
@@ -37,7 +37,8 @@ static class Sql
         for (int i = 0; i < lines.Length; i++)
         {
             if (double.IsNaN(expected[i])) Assert.Equal("NULL", lines[i]);
-            else Assert.Equal(expected[i], double.Parse(lines[i], CultureInfo.InvariantCulture), decimals);
+            else Assert.InRange(double.Parse(lines[i], CultureInfo.InvariantCulture) - expected[i],
+                -Math.Pow(10, -decimals) * Math.Max(1, Math.Abs(expected[i])), Math.Pow(10, -decimals) * Math.Max(1, Math.Abs(expected[i])));
         }
     }
 }

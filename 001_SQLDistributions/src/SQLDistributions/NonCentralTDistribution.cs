@@ -1,4 +1,3 @@
-namespace SQLDistributions {
 	using System;
 	using System.Data.SqlClient;
 	using System.Data.SqlTypes;
@@ -533,4 +532,3 @@ namespace SQLDistributions {
 			return new pseudolist(D.dist, n);
 		}
 	}
-}
