@@ -26,10 +26,10 @@ namespace SQLStatistics
             S = 0;
             count = 0;
         }
-        public void Accumulate(tuple_2 DDValue)
+        public void Accumulate(SqlPair DDValue)
         {
-            SqlDouble value = Tuples.GetDouble(DDValue.v1);
-            SqlDouble weight = Tuples.GetDouble(DDValue.v2);
+            SqlDouble value = Tuples.GetDouble(DDValue.FirstValue);
+            SqlDouble weight = Tuples.GetDouble(DDValue.SecondValue);
             if (value.IsNull || weight.IsNull)
             {
                 throw new Exception("WgtVar: null value encountered - all weights and values must be non-null");
@@ -49,7 +49,7 @@ namespace SQLStatistics
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
             double R = diff*Group.sumweight/temp_sumweight;
-            S = S + sumweight*diff*R;
+            S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
             // Group.count is added so that merging non-empty groups is never reported as empty.
@@ -97,10 +97,10 @@ namespace SQLStatistics
             V2 = 0;
             m_null = true;
         }
-        public void Accumulate(tuple_2 DDValue)
+        public void Accumulate(SqlPair DDValue)
         {
-            SqlDouble value = Tuples.GetDouble(DDValue.v1);
-            SqlDouble weight = Tuples.GetDouble(DDValue.v2);
+            SqlDouble value = Tuples.GetDouble(DDValue.FirstValue);
+            SqlDouble weight = Tuples.GetDouble(DDValue.SecondValue);
             if (value.IsNull || weight.IsNull)
             {
                 throw new Exception("WgtVarP: null value encountered - all weights and values must be non-null");
@@ -125,7 +125,7 @@ namespace SQLStatistics
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
             double R = diff*Group.sumweight/temp_sumweight;
-            S = S + sumweight*diff*R;
+            S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
             V2 = V2 + Group.V2;

@@ -158,7 +158,8 @@ namespace SQLStatistics
             }
             // Adds fractional weights for the values just outside the whole range. For n = 8 that
             // is 0.75 times index 1 and 0.75 times index 6.
-            r += (i - idexer) * theNumbers[i - 2] + (iuper - j) * theNumbers[j];
+            // A position outside 1..n (small n) takes the nearest end value.
+            r += (i - idexer) * theNumbers[Math.Max(i - 2, 0)] + (iuper - j) * theNumbers[Math.Min(j, nnn - 1)];
             // Divides by the total weight. For n = 8 that is 4 + 0.75 + 0.75 = 5.5.
             r /= ct + i - idexer + iuper - j;
             return new SqlDouble(r);
@@ -227,8 +228,9 @@ namespace SQLStatistics
             int j = (int)iuper;
             idexer -= i;
             iuper -= j;
-            double q1 = theNumbers[i - 1] * (1 - idexer) + theNumbers[i] * idexer;
-            double q3 = theNumbers[j - 1] * (1 - iuper) + theNumbers[j] * iuper;
+            // A position outside 1..n (small n) takes the nearest end value.
+            double q1 = theNumbers[Math.Max(i - 1, 0)] * (1 - idexer) + theNumbers[Math.Min(i, nnn - 1)] * idexer;
+            double q3 = theNumbers[j - 1] * (1 - iuper) + theNumbers[Math.Min(j, nnn - 1)] * iuper;
             return new SqlDouble(q3 - q1);
         }
 
@@ -288,8 +290,9 @@ namespace SQLStatistics
             int j = (int)iuper;
             idexer -= i;
             iuper -= j;
-            double q1 = theNumbers[i - 1] * (1 - idexer) + theNumbers[i] * idexer;
-            double q3 = theNumbers[j - 1] * (1 - iuper) + theNumbers[j] * iuper;
+            // A position outside 1..n (small n) takes the nearest end value.
+            double q1 = theNumbers[Math.Max(i - 1, 0)] * (1 - idexer) + theNumbers[Math.Min(i, nnn - 1)] * idexer;
+            double q3 = theNumbers[j - 1] * (1 - iuper) + theNumbers[Math.Min(j, nnn - 1)] * iuper;
             double m2;
             // The median is the middle element for odd n, and the mean of the two central elements
             // for even n.

@@ -89,6 +89,8 @@ namespace SQLStatistics {
             if (this.theNumbers.Count > 0 && Group.theNumbers.Count > 0 && this.k != Group.k) {
                 throw new Exception(String.Format("Large: N must be constant (changed from {0:#,###} to {1:#,###}).", this.k, Group.k));
             }
+            // An empty side takes k from the other.
+            if (this.theNumbers.Count == 0) this.k = Group.k;
 
             foreach (double d in Group.theNumbers) {
                 add(d);

@@ -110,7 +110,9 @@ namespace SQLStatistics
                 return SqlDouble.Null;
             }
 
-            double numerator = below;
+            // A value in the data stands at position below + 1; one between two values is placed
+            // from the position of its lower neighbour, below.
+            double numerator = (same == 0) ? below : below + 1;
             // Exclusive rank divides by n+1. With data 1, 2, 4, 5 and rankee 3: (2 + 0.5)/5 = 0.5.
             double denominator = (above + below + same + 1);
 

@@ -117,7 +117,9 @@ namespace SQLStatistics
                 return SqlDouble.Null;
             }
 
-            double numerator = (below - 1);
+            // A value in the data stands at position below (from 0); one between two values is
+            // placed from the position of its lower neighbour, below - 1.
+            double numerator = (same == 0) ? (below - 1) : below;
             double denominator = (above + below + same - 1);
 
             // Now correct for fractional placement

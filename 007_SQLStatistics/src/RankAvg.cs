@@ -47,12 +47,12 @@ namespace SQLStatistics {
 				(!asc) && (data.Value > this.rankee) 
 				|| ((asc) && (!(data >= this.rankee)))
 				)) {
-				this.below++;
+				this.above++;
 			} else if ((SqlBoolean)(
 				(asc) && (data.Value > this.rankee) 
 				|| ((!asc) && (!(data >= this.rankee)))
 				)) {
-				this.above++;
+				this.below++;
 			} else {
 				this.same++;
 			}
@@ -82,14 +82,9 @@ namespace SQLStatistics {
 			if (above + below + same == 0) return SqlDouble.Null;
 			if (this.same == 0) throw new Exception(String.Format("RankAvg: the value to rank {0:G} was not found in the list of values supplied", this.rankee));
 
-			double rv;
-			if (this.asc){
-				// Ties get the mean of the positions they fill. Example: 3 values ahead and 2
-				// equal ones fill ranks 4 and 5, giving 3 + 1 + 0.5 = 4.5.
-				rv = ((double)above) + 1 + (((double)same - 1) / 2);
-			} else {
-				rv = ((double)below) + 1 + (((double)same - 1) / 2);
-			}
+			// Ties get the mean of the positions they fill. Example: 3 values ahead and 2 equal ones
+			// fill ranks 4 and 5, giving 3 + 1 + 0.5 = 4.5.
+			double rv = ((double)above) + 1 + (((double)same - 1) / 2);
 			return new SqlDouble(rv);
 		}
 

@@ -48,12 +48,12 @@ namespace SQLStatistics {
 				(!asc) && (data.Value > this.rankee) 
 				|| ((asc) && (!(data >= this.rankee)))
 				)) {
-				this.below++;
+				this.above++;
 			} else if ((SqlBoolean)(
 				(asc) && (data.Value > this.rankee) 
 				|| ((!asc) && (!(data >= this.rankee)))
 				)) {
-				this.above++;
+				this.below++;
 			} else {
 				this.same++;
 			}
@@ -84,14 +84,9 @@ namespace SQLStatistics {
 			// Zero matches means the value was not in the list, so no rank exists.
 			if (this.same == 0) throw new Exception(String.Format("RankEq: the value to rank {0:G} was not found in the list of values supplied", this.rankee));
 
-			double rv;
-			if (this.asc){
-				// Ties take the best position. Example: ascending, 3 smaller values and 2 equal
-				// ones gives rank 4.
-				rv = ((double)above) + 1;
-			} else {
-				rv = ((double)below) + 1;
-			}
+			// Ties take the best position. Example: ascending, 3 smaller values and 2 equal ones
+			// gives rank 4.
+			double rv = ((double)above) + 1;
 			return new SqlDouble(rv);
 		}
 

@@ -109,6 +109,10 @@ namespace SQLStatistics
 			if (maxcol*maxrow != count)
 				throw new Exception(string.Format("Chi2IndTest: data missing - for {0:G} rows and {1:G} columns {2:G} data points are required, but only {3:G} were received", maxrow, maxcol, maxcol * maxrow, count));
 
+			// The expected counts share out the grand total by row and column.
+			double total = 0.0;
+			foreach (cell c in cells) total += c.value;
+
 			// iterate over rows
 			for (int i = 1; i <= maxrow; i++)
 			{
@@ -132,7 +136,7 @@ namespace SQLStatistics
 						sum_col += cells.Find(p => p.row == k && p.col == j).value;
 
 					// calculate expected and test stat
-					Ei = sum_row * sum_col / count;
+					Ei = sum_row * sum_col / total;
 					double Oi = cells.Find(p => p.row == i && p.col == j).value - Ei;
 					// An Ei of zero gives an infinite or NaN term, which then carries into chi2.
 					chi2 += Oi * Oi / Ei;
@@ -267,6 +271,10 @@ namespace SQLStatistics
 			if (maxcol*maxrow != count)
 				throw new Exception(string.Format("Chi2IndStat: data missing - for {0:G} rows and {1:G} columns {2:G} data points are required, but only {3:G} were received", maxrow, maxcol, maxcol * maxrow, count));
 
+			// The expected counts share out the grand total by row and column.
+			double total = 0.0;
+			foreach (cell c in cells) total += c.value;
+
 			// iterate over rows
 			for (int i = 1; i <= maxrow; i++)
 			{
@@ -287,7 +295,7 @@ namespace SQLStatistics
 						sum_col += cells.Find(p => p.row == k && p.col == j).value;
 
 					// calculate expected and test stat
-					Ei = sum_row * sum_col / count;
+					Ei = sum_row * sum_col / total;
 					double Oi = cells.Find(p => p.row == i && p.col == j).value - Ei;
 					chi2 += Oi * Oi / Ei;
 				}
@@ -524,7 +532,7 @@ namespace SQLStatistics
 
 		public void Init()
 		{
-			this.Ex = this.Ey = 0.0;
+			this.Ex = this.Ey = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -594,7 +602,7 @@ namespace SQLStatistics
 
 		public void Init()
 		{
-			this.Ex = this.Ey = 0.0;
+			this.Ex = this.Ey = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -678,10 +686,7 @@ namespace SQLStatistics
 
 		public void Merge(DevSq Group)
 		{
-			this.N += Group.N;
-			// N is combined first, so the weight uses the merged count.
-			this.mean += (Group.mean - mean) * ((double)Group.N / (double)this.N);
-			this.M2 += Group.M2;
+			Constants.merge_variance(ref N, ref mean, ref M2, Group.N, Group.mean, Group.M2);
 		}
 
 		public SqlDouble Terminate()
@@ -721,7 +726,7 @@ namespace SQLStatistics
 		public void Init()
 		{
 			// Sameasvar 
-			this.Ex = this.Ey = this.M2x = this.NewX = 0.0;
+			this.Ex = this.Ey = this.M2x = this.NewX = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -811,7 +816,7 @@ namespace SQLStatistics
 		{
 			// The extra M2y holds the sum of squared y deviations, which the residual formula
 			// needs.
-			this.Ex = this.Ey = this.M2x = M2y = 0.0;
+			this.Ex = this.Ey = this.M2x = M2y = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -888,7 +893,7 @@ namespace SQLStatistics
 		public void Init()
 		{
 			// SameasVar
-			this.Ex = this.Ey = this.M2x = this.NewX = 0.0;
+			this.Ex = this.Ey = this.M2x = this.NewX = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -981,7 +986,7 @@ namespace SQLStatistics
 
 		public void Init()
 		{
-			this.Ex = this.Ey = M2x = 0.0;
+			this.Ex = this.Ey = M2x = this.C = 0.0;
 			this.N = 0;
 		}
 
@@ -1049,7 +1054,7 @@ namespace SQLStatistics
 
 		public void Init()
 		{
-			this.Ex = this.Ey = M2x = 0.0;
+			this.Ex = this.Ey = M2x = this.C = 0.0;
 			this.N = 0;
 		}
 

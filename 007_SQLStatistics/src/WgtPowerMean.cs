@@ -68,9 +68,8 @@ namespace SQLStatistics {
             if (this.m_null){
                 return SqlDouble.Null;
             }
-            // A zero total returns 0 even in log mode, where it stands for a mean of 1 rather than
-            // 0.
-            if (this.total == 0) {
+            // A zero total returns 0, except in log mode, where it stands for a mean of 1.
+            if (this.total == 0 && this.power != 0) {
                 return new SqlDouble(0);
             } else if (this.weight == 0) {
                 // Because we can't return NaN from a UDF

@@ -57,7 +57,7 @@ namespace SQLStatistics {
 			double delta = Group.mean - this.mean;
 			double R = delta * Group.sumweight / new_sumweight;
 
-			this.S = this.S + this.sumweight * delta * R;
+			this.S = this.S + Group.S + this.sumweight * delta * R;
 			this.mean = this.mean + R;
 
 			this.sumweight = new_sumweight;

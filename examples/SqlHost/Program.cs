@@ -225,6 +225,8 @@ public static class SqlHost
 
     static object[] Convert(ParameterInfo[] parameters, string[] args)
     {
+        if (args.Length < parameters.Length)
+            throw new ArgumentException("'" + string.Join(",", args) + "' gives " + args.Length + " values where " + parameters.Length + " are taken");
         return parameters.Select((p, i) => ConvertText(p.ParameterType, args[i])).ToArray();
     }
 
