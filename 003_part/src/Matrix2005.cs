@@ -232,30 +232,35 @@ public struct Matrix : INullable, IBinarySerialize
 
         Boolean ok = true;
         double result = 0;
+        int sign = 1;
         SQLMath.MathFunctions.ValidateKey();
         if (m.nrows != m.ncols)
             throw new Exception(
                 string.Format("Matrix Determ: matrix must be square to have a determinant - got {0:G} rows and {1:G} columns",
                  m.nrows, m.ncols));
 
+        // The elimination works on a copy of the elements, so the matrix passed in is left as it was.
+        m = new Matrix() { matrix = m.matrix.ConvertAll(e => new Element(e.row, e.col, e.value)), nrows = m.nrows, ncols = m.ncols };
+
         // This is Gaussian elimination to upper-triangular form. The last row needs no
         // elimination, so n stops one short of nrows.
         for (int n = 1; n < m.nrows; n++)
         {
             int k = n;
-            // This looks for a row at or below n with a nonzero diagonal entry. k never passes
+            // This looks for a row at or below n with a nonzero entry in column n. k never passes
             // nrows, so the check that follows sees a real element.
-            while (m.matrix.Find(p => p.row == k && p.col == k).value == 0 && k < m.nrows)
+            while (m.matrix.Find(p => p.row == k && p.col == n).value == 0 && k < m.nrows)
                 k++;
-            if (m.matrix.Find(p => p.row == k && p.col == k).value == 0)
+            if (m.matrix.Find(p => p.row == k && p.col == n).value == 0)
             {
                 ok = false;
                 break;
             }
-            // The diagonal row k is swapped into row n. A row swap flips the sign of the
-            // determinant, and the product below does not account for that.
+            // The pivot row k is swapped into row n. A row swap flips the sign of the
+            // determinant.
             if (k > n)
             {
+                sign = -sign;
                 for (int j = 1; j <= m.ncols; j++)
                 {
                     Element top = m.matrix.Find(p => p.row == n && p.col == j);
@@ -285,7 +290,7 @@ public struct Matrix : INullable, IBinarySerialize
             result = 1;
             for (int i = 1; i <= m.nrows; i++)
                 result *= m.matrix.Find(p => p.row == i && p.col == i).value;
-            return result;
+            return sign * result;
         }
         else
         {
@@ -306,7 +311,7 @@ public struct Matrix : INullable, IBinarySerialize
             }
 
 
-            return result;
+            return sign * result;
         }
     }
 
@@ -669,15 +674,15 @@ public struct GetMatrix : IBinarySerialize
         m.m_Null = true; // null until we see a row
     }
 
-    public void Accumulate(tuple_3 input)
+    public void Accumulate(SqlTriple input)
     {
         SqlDouble val;
         SqlInt32 row;
         SqlInt32 col;
 
-        row = Tuples.GetInt(input.v1);
-        col = Tuples.GetInt(input.v2);
-        val = Tuples.GetDouble(input.v3);
+        row = Tuples.GetInt(input.FirstValue);
+        col = Tuples.GetInt(input.SecondValue);
+        val = Tuples.GetDouble(input.ThirdValue);
 
         if (row.Value < 1)
             throw new Exception(

@@ -107,7 +107,7 @@ using System.Collections;
                 this.active = true;
                 this.count  = 1;
                   
-                if ( n < 65 )
+                if ( n < 64 )
                 {
                     //taken from memory
                     value = ff[n];
