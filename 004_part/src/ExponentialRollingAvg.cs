@@ -112,7 +112,7 @@ public class ExponentialRollingAvg : INullable, IBinarySerialize
                 // Once the window is full, this applies a correction built from the two oldest
                 // stored values, scaled by (1-Alpha)^window. The oldest value is then dropped so
                 // that values always holds window entries.
-                c.CValue += (c.values[1] - c.values[0]) * (1 - Alpha) * Math.Pow(1 - Alpha,c.window - 1);
+                c.CValue += ((c.window > 1 ? c.values[1] : Value) - c.values[0]) * (1 - Alpha) * Math.Pow(1 - Alpha,c.window - 1);
                 c.values.RemoveAt(0);
             }
             if (c.window > 0)

@@ -106,7 +106,7 @@ public class ExponentialRollingStDev : INullable, IBinarySerialize
             c.CValue += (Value - c.CValue) * Alpha;
             if (c.row > c.window && c.window > 0)
             {
-                c.CValue += (c.values[1] - c.values[0]) * Math.Pow(1 - Alpha,c.window);
+                c.CValue += ((c.window > 1 ? c.values[1] : Value) - c.values[0]) * Math.Pow(1 - Alpha,c.window);
                 c.values.RemoveAt(0);
             }
             if (c.window > 0)

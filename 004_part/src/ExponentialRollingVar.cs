@@ -109,7 +109,7 @@ public class ExponentialRollingVar : INullable, IBinarySerialize
             {
                 // Once the window is full, the oldest pair of stored values corrects the mean,
                 // scaled by (1-Alpha)^window.
-                c.CValue += (c.values[1] - c.values[0]) * Math.Pow(1 - Alpha,c.window);
+                c.CValue += ((c.window > 1 ? c.values[1] : Value) - c.values[0]) * Math.Pow(1 - Alpha,c.window);
                 c.values.RemoveAt(0);
             }
             if (c.window > 0)

@@ -312,10 +312,13 @@ using SQLCore;
             // When Comparand matches no sample, the rank interpolates linearly between its two
             // neighbours. For example, with samples 1, 2, 4, 5 and Comparand 3: below = 2, above =
             // 2, S = 0. The result is (2 - 1 + (3 - 2) / (4 - 2)) / 3 * 100 = 50.
-            double retval = c.CWeight - 1;
-            // The denominator is n - 1, so a single sample that equals Comparand gives 0 / 0 =
-            // NaN.
+            // A Comparand that matches a sample is ranked by the count of samples below it; one
+            // between two samples is placed from the position of its lower neighbour.
+            double retval = (c.S == 0) ? c.CWeight - 1 : c.CWeight;
+            // The denominator is n - 1, so a single sample has no rank (NULL).
             double dx = (c.CWeight + c.CValue + c.S - 1);
+            if (dx == 0)
+                return SqlDouble.Null;
             if (c.S == 0)
                 retval += ((Comparand - c.weights[0]) / (c.weights[1] - c.weights[0]));
             return 100 * retval / dx; 

@@ -81,7 +81,7 @@ public class RollingGeometricMean : INullable, IBinarySerialize
     public double Result(double Value, long Row)
     {
         c.row++;
-        if (Value < 0)
+        if (Value <= 0)
             throw new Exception(string.Format("RollingGeometricMean: all values must be > 0 (got {0:G})", Value));
         // Logs are taken so that the running state is an arithmetic mean, which avoids a running
         // product.

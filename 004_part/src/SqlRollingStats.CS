@@ -9,8 +9,6 @@ using Microsoft.SqlServer.Server;
 using System.Security.Cryptography;
 using SQLCore;
 
-enum RTType { RollingSum, RollingMax, RollingMin,  RollingAvg, RollingVar, RollingMedian, RollingInterquartileMean, RollingFirst, RollingPrevious, RollingVarP, RollingProd, RollingQuartile, RollingPercentile, RollingPercentileRank, RollingInterQuartileRange, RollingMode, RollingTriMean, RollingTruncatedMean };
-
 internal class cumulant<T>
     {
         public RTType type;
@@ -23,16 +21,18 @@ internal class cumulant<T>
         public List<T> weights;
         public List<int> counts;
         public T lastresult;
-        public cumulant(RTType _type, int win)
+        public cumulant(RTType _type, int window)
         {
             type = _type;
             if (_type == RTType.RollingProd) { CValue = 1; } else { CValue = 0; }
             CWeight = 0;
             S = 0;
-            window = win;
+            //a negative window means all the rows so far, the same as 0
+            if (window < 0) { window = 0; }
+            this.window = window;
             row = 0;
             //order statistics without a window hang on to all the data seen with this function and keep it sorted
-            if (win == 0 && (_type == RTType.RollingTruncatedMean || _type == RTType.RollingInterquartileMean ||
+            if (window == 0 && (_type == RTType.RollingTruncatedMean || _type == RTType.RollingInterquartileMean ||
                     _type == RTType.RollingQuartile || _type == RTType.RollingPercentile ||
                     _type == RTType.RollingPercentileRank || _type == RTType.RollingInterQuartileRange ||
                     _type == RTType.RollingMedian || _type == RTType.RollingTriMean))
@@ -44,16 +44,16 @@ internal class cumulant<T>
             else if (_type == RTType.RollingMode)
             {
                 //pairs for mode since we don't know the number of uniques
-                values = new List<T>(win == 0 ? 1000 : win);
+                values = new List<T>(window == 0 ? 1000 : window);
                 counts = new List<int>();
-                if (win > 0) { weights = new List<T>(win); } else { weights = null; }
+                if (window > 0) { weights = new List<T>(window); } else { weights = null; }
             }
-            else if (win != 0)
+            else if (window != 0)
             {
                 //with a window the values array is a FIFO buffer to keep track of the rolling value at window cliff
                 //this algorithm assumes no NaNs !
-                values = new List<T>(win);
-                weights = new List<T>(win);
+                values = new List<T>(window);
+                weights = new List<T>(window);
                 counts = null;
             }
             else
@@ -383,11 +383,14 @@ public class RollingProd : INullable, IBinarySerialize
             }
             else
             {
-                if(c.CValue == 0) { return 0; }
+                //without a window a 0 keeps the product at 0
+                if(c.CValue == 0 && c.window == 0) { return 0; }
                 //if the window is specified and we reached it, discard the oldest value
+                //(a 0 leaving the window cannot be divided out, so the product is taken again)
                 if (c.row > c.window && c.window > 0) 
                 {
-                    c.CValue /= c.values[0];
+                    if (c.values[0] == 0) { c.CValue = 1; for (int j = 1; j < c.values.Count; j++) { c.CValue *= c.values[j]; } }
+                    else { c.CValue /= c.values[0]; }
                     c.values.RemoveAt(0);
                 }
                 c.CValue *= Value;
