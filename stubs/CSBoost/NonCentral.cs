@@ -14,7 +14,7 @@ namespace CSBoost.Distributions
         public extreme_value_distribution(double location, double scale) { a = location; b = scale; }
         public override double pdf(double x) { double z = (x - a) / b; return System.Math.Exp(-z - System.Math.Exp(-z)) / b; }
         public override double cdf(double x) { return System.Math.Exp(-System.Math.Exp(-(x - a) / b)); }
-        public override double cdfc(double x) { return -SpecialFunctions.ExponentialMinusOne(-System.Math.Exp(-(x - a) / b)); }
+        public override double cdfc(double x) { return -SpecialFunctions.Expm1(-System.Math.Exp(-(x - a) / b)); }
         public override double quantile(double p) { return p <= 0 || p >= 1 ? base.quantile(p) : a - b * System.Math.Log(-System.Math.Log(p)); }
         public override double mean() { return a + Constants.EulerMascheroni * b; }
         public override double mode() { return a; }

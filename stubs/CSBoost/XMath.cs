@@ -99,7 +99,7 @@ namespace CSBoost
             double total = 0;
             for (int k = 0; k < n; k++)
                 total += (k % 2 == 0 ? 1 : -1) * (d[k] - d[n]) / System.Math.Pow(k + 1, s);
-            return -total / (d[n] * -SpecialFunctions.ExponentialMinusOne(sc * System.Math.Log(2)));
+            return -total / (d[n] * -SpecialFunctions.Expm1(sc * System.Math.Log(2)));
         }
 
         public static double falling_factorial(double x, uint n) { return SpecialFunctions.FallingFactorial(x, (int)n); }
