@@ -113,7 +113,7 @@ public static class SqlHost
             {
                 if (line.Trim() == "") continue;
                 object value = Load(type, stored);
-                output.WriteLine(Text(CallOn(type, value, rowMethod, Split(line, rowMethod.GetParameters().Length), out _)));
+                output.WriteLine(Text(CallOn(value, rowMethod, Split(line, rowMethod.GetParameters().Length), out _)));
             }
             return;
         }
@@ -193,21 +193,16 @@ public static class SqlHost
         }
         MethodInfo method = Methods(type, member, kind).FirstOrDefault(m => m.GetParameters().Length == args.Length);
         if (method == null) throw new ArgumentException("no member " + member + " of " + type.Name + " taking " + args.Length + " arguments");
-        return CallOn(type, target, method, args, out mutated);
+        return CallOn(target, method, args, out mutated);
     }
 
-    static object CallOn(Type type, object target, MethodInfo method, string[] args, out bool mutated)
+    static object CallOn(object target, MethodInfo method, string[] args, out bool mutated)
     {
         SqlMethodAttribute attribute = method.GetCustomAttribute<SqlMethodAttribute>();
         mutated = attribute != null && attribute.IsMutator;
         object[] values = Convert(method.GetParameters(), args);
         // SQL Server gives NULL without a call for a NULL argument where OnNullCall is false.
         if (attribute != null && !attribute.OnNullCall && values.Any(IsNull)) return null;
-        return Invoke(method, target, values);
-    }
-
-    static object Invoke(MethodInfo method, object target, object[] values)
-    {
         return method.Invoke(target, values);
     }
 

@@ -50,8 +50,8 @@ namespace CSBoost.Distributions
         public double chf(double x) { return -System.Math.Log(cdfc(x)); }
         public double standard_deviation() { return System.Math.Sqrt(variance()); }
         public double kurtosis_excess() { return kurtosis() - 3; }
-        public virtual double range_from() { return support_from(); }
-        public virtual double range_to() { return support_to(); }
+        public double range_from() { return support_from(); }
+        public double range_to() { return support_to(); }
 
         /// <summary>The point of lowest density, where the distribution has one.</summary>
         public virtual double antimode() { throw new NotSupportedException("antimode is defined for the beta distributions only"); }
