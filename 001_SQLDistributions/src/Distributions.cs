@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data.SqlTypes;
 using System.IO;
+using System.Linq;
 using Microsoft.SqlServer.Server;
 
 using CSBoost.Distributions;
@@ -106,8 +107,21 @@ public class Distribution : INullable, IBinarySerialize
     /// <summary>The density at the mode.</summary>
     public virtual SqlDouble pdf_max() { return Of(d => d.pdf(d.mode())); }
 
-    /// <summary>The lowest density over the support: at its ends, 0 at an unbounded end.</summary>
-    public virtual SqlDouble pdf_min() { return Of(d => Math.Min(EndDensity(d, d.support_from()), EndDensity(d, d.support_to()))); }
+    /// <summary>
+    /// The lowest density over the support: at its ends (0 at an unbounded end), or inside it where
+    /// the density dips lowest between two points of the grid.
+    /// </summary>
+    public virtual SqlDouble pdf_min()
+    {
+        return Of(d =>
+        {
+            double[] density = Grid(d, out double[] at);
+            int low = Array.IndexOf(density, density.Min());
+            double inside = low > 0 && low < density.Length - 1 && !d.discrete
+                ? d.pdf(CSBoost.Math.tools.maximise(x => -d.pdf(x), at[low - 1], at[low + 1])) : double.PositiveInfinity;
+            return Math.Min(inside, Math.Min(EndDensity(d, d.support_from()), EndDensity(d, d.support_to())));
+        });
+    }
 
     static double EndDensity(distribution d, double end)
     {
@@ -150,11 +164,13 @@ public class Distribution : INullable, IBinarySerialize
         return density;
     }
 
+    /// <summary>Symmetry about the median, or for a discrete type about the midpoint of its quartiles.</summary>
     public virtual SqlBoolean symmetric()
     {
         return Is(() =>
         {
-            double m = dist.median(), spread = dist.quantile(0.75) - dist.quantile(0.25);
+            double q1 = dist.quantile(0.25), q3 = dist.quantile(0.75), spread = q3 - q1;
+            double m = dist.discrete ? (q1 + q3) / 2 : dist.median();
             for (int i = 1; i <= 20; i++)
             {
                 double left = dist.pdf(m - spread * i / 8), right = dist.pdf(m + spread * i / 8);

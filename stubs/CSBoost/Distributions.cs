@@ -90,8 +90,8 @@ namespace CSBoost.Distributions
     {
         protected IContinuousDistribution d;
 
-        public override double pdf(double x) { return d.Density(x); }
-        public override double cdf(double x) { return d.CumulativeDistribution(x); }
+        public override double pdf(double x) { return x < d.Minimum || x > d.Maximum ? 0 : d.Density(x); }
+        public override double cdf(double x) { return x < d.Minimum ? 0 : x > d.Maximum ? 1 : d.CumulativeDistribution(x); }
         public override double mean() { return d.Mean; }
         public override double mode() { return d.Mode; }
         public override double variance() { return d.Variance; }
@@ -141,6 +141,8 @@ namespace CSBoost.Distributions
             return 3 + 6 * ((a - b) * (a - b) * (a + b + 1) - a * b * (a + b + 2)) / (a * b * (a + b + 2) * (a + b + 3));
         }
         public override double antimode() { return beta_antimode(a, b, null); }
+        public override double mode() { return a < 1 || b < 1 ? double.NaN : d.Mode; }
+        public override double cdfc(double x) { return x <= 0 ? 1 : x >= 1 ? 0 : MathNet.Numerics.SpecialFunctions.BetaRegularized(b, a, 1 - x); }
 
         /// <summary>
         /// Where the density is lowest: inside (0, 1) for a U-shaped density (alpha, beta below 1),
@@ -170,15 +172,14 @@ namespace CSBoost.Distributions
         public override double kurtosis() { return double.NaN; }
         public override double median() { return d.Median; }
         public override double quantile(double p) { return p <= 0 || p >= 1 ? base.quantile(p) : ((Cauchy)d).InverseCumulativeDistribution(p); }
+        public override double cdfc(double x) { return System.Math.Atan2(((Cauchy)d).Scale, x - d.Median) / System.Math.PI; }
         protected override double centre() { return d.Median; }
     }
 
-    public class chisquared_distribution : continuous_distribution
+    /// <summary>Chi-squared with k degrees of freedom is gamma with shape k/2 and scale 2.</summary>
+    public class chisquared_distribution : gamma_distribution
     {
-        double k;
-        public chisquared_distribution(double df) { k = df; d = new ChiSquared(df); }
-        public override double kurtosis() { return 3 + 12 / k; }
-        public override double cdfc(double x) { return x <= 0 ? 1 : MathNet.Numerics.SpecialFunctions.GammaUpperRegularized(k / 2, x / 2); }
+        public chisquared_distribution(double df) : base(df / 2, 2) { }
     }
 
     public class exponential_distribution : continuous_distribution
@@ -194,7 +195,12 @@ namespace CSBoost.Distributions
     {
         double m, n;
         public fisher_f_distribution(double d1, double d2) { m = d1; n = d2; d = new FisherSnedecor(d1, d2); }
+        public override double pdf(double x) { return x == 0 ? (m < 2 ? double.PositiveInfinity : m == 2 ? 1 : 0) : base.pdf(x); }
+        public override double cdfc(double x) { return x <= 0 ? 1 : MathNet.Numerics.SpecialFunctions.BetaRegularized(n / 2, m / 2, n / (n + m * x)); }
+        public override double mean() { return n > 2 ? n / (n - 2) : double.NaN; }
         public override double mode() { return m > 2 ? (m - 2) / m * n / (n + 2) : double.NaN; }
+        public override double variance() { return n > 4 ? 2 * n * n * (m + n - 2) / (m * (n - 2) * (n - 2) * (n - 4)) : double.NaN; }
+        public override double skewness() { return n > 6 ? d.Skewness : double.NaN; }
         public override double kurtosis()
         {
             if (n <= 8) return double.NaN;
@@ -204,9 +210,11 @@ namespace CSBoost.Distributions
 
     public class gamma_distribution : continuous_distribution
     {
-        double k;
-        public gamma_distribution(double shape, double scale) { k = shape; d = Gamma.WithShapeScale(shape, scale); }
+        double k, theta;
+        public gamma_distribution(double shape, double scale) { k = shape; theta = scale; d = Gamma.WithShapeScale(shape, scale); }
         public override double kurtosis() { return 3 + 6 / k; }
+        public override double mode() { return k < 1 ? double.NaN : d.Mode; }
+        public override double cdfc(double x) { return x <= 0 ? 1 : MathNet.Numerics.SpecialFunctions.GammaUpperRegularized(k, x / theta); }
     }
 
     public class hypergeometric_distribution : discrete_distribution
@@ -227,6 +235,7 @@ namespace CSBoost.Distributions
         public inverse_gamma_distribution(double shape, double scale) { a = shape; b = scale; d = new InverseGamma(shape, scale); }
         public override bool inverted { get { return true; } }
         public override double mean() { return a > 1 ? b / (a - 1) : double.NaN; }
+        public override double pdf(double x) { return x <= 0 ? 0 : d.Density(x); }
         public override double mode() { return b / (a + 1); }
         public override double variance() { return a > 2 ? b * b / ((a - 1) * (a - 1) * (a - 2)) : double.NaN; }
         public override double skewness() { return a > 3 ? 4 * System.Math.Sqrt(a - 2) / (a - 3) : double.NaN; }
@@ -242,6 +251,7 @@ namespace CSBoost.Distributions
         public laplace_distribution(double location, double scale) { mu = location; s = scale; d = new Laplace(location, scale); }
         public override double kurtosis() { return 6; }
         public override double median() { return mu; }
+        public override double cdfc(double x) { return x > mu ? System.Math.Exp((mu - x) / s) / 2 : 1 - System.Math.Exp((x - mu) / s) / 2; }
         public override double quantile(double p)
         {
             if (p <= 0 || p >= 1) return base.quantile(p);
@@ -255,6 +265,12 @@ namespace CSBoost.Distributions
         public lognormal_distribution(double location, double scale) { s2 = scale * scale; d = new LogNormal(location, scale); }
         public override double kurtosis() { return System.Math.Exp(4 * s2) + 2 * System.Math.Exp(3 * s2) + 3 * System.Math.Exp(2 * s2) - 3; }
         public override double median() { return d.Median; }
+        public override double pdf(double x) { return x <= 0 ? 0 : d.Density(x); }
+        public override double cdfc(double x)
+        {
+            LogNormal ln = (LogNormal)d;
+            return x <= 0 ? 1 : MathNet.Numerics.SpecialFunctions.Erfc((System.Math.Log(x) - ln.Mu) / (ln.Sigma * System.Math.Sqrt(2))) / 2;
+        }
     }
 
     public class logistic_distribution : continuous_distribution
@@ -264,6 +280,7 @@ namespace CSBoost.Distributions
         public override double kurtosis() { return 4.2; }
         public override double median() { return mu; }
         public override double quantile(double p) { return p <= 0 || p >= 1 ? base.quantile(p) : mu + s * System.Math.Log(p / (1 - p)); }
+        public override double cdfc(double x) { return cdf(2 * mu - x); }
     }
 
     public class negative_binomial_distribution : discrete_distribution

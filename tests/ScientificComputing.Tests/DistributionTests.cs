@@ -235,4 +235,65 @@ public class DistributionTests
         Sql.Near(Sql.Run("type", "NormalDistribution", "10,2.5", "pdf_inv", "0.1", "1"), 8, 12.417012174);
         Sql.Near(Sql.Run("type", "NormalDistribution", "10,2.5", "percentile", "97.5"), 8, 14.89990996);
     }
+
+    [Fact]
+    public void DensityAndCdfAreZeroBelowTheSupport()
+    {
+        Sql.Near(Sql.Run("type", "ParetoDistribution", "3,2", "pdf", "1.5"), 12, 0);
+        Sql.Near(Sql.Run("type", "ParetoDistribution", "3,2", "cdf", "1.5"), 12, 0);
+        Sql.Near(Sql.Run("static", "RayleighDistribution", "_hazard", "-1", "2"), 12, 0);
+        Sql.Near(Sql.Run("type", "RayleighDistribution", "2", "cdf", "-1"), 12, 0);
+    }
+
+    [Fact]
+    public void DensityAtTheLowerEndIsItsLimit()
+    {
+        Sql.Near(Sql.Run("type", "FDistribution", "5,10", "pdf", "0"), 12, 0);
+        Assert.Equal("False", Sql.Run("type", "LogNormalDistribution", "0,1", "discontinuous_on_left"));
+        Sql.Near(Sql.Run("type", "InverseChiSquaredDistribution", "10,2", "hazard", "0"), 12, 0);
+        Sql.Near(Sql.Run("type", "InverseChiSquaredDistribution", "10,2", "pdf_min"), 12, 0);
+        Sql.Near(Sql.Run("type", "ChiSquaredDistribution", "2", "pdf", "0"), 12, 0.5);
+        Assert.Equal("True", Sql.Run("type", "ChiSquaredDistribution", "2", "discontinuous_on_left"));
+    }
+
+    [Fact]
+    public void UnboundedDensityHasNoMode()
+    {
+        Assert.Equal("NULL", Sql.Run("type", "GammaDistribution", "0.5,1", "mode"));
+        Assert.Equal("NULL", Sql.Run("type", "ChiSquaredDistribution", "1", "mode"));
+        Assert.Equal("NULL", Sql.Run("static", "BetaDistribution", "_mode", "0.5", "0.5"));
+        Assert.Equal("NULL", Sql.Run("type", "BetaDistribution", "0.5,0.5", "pdf_max"));
+    }
+
+    [Fact]
+    public void FMomentsThatDoNotExistAreNull()
+    {
+        Assert.Equal("NULL", Sql.Run("type", "FDistribution", "5,2", "mean"));
+        Assert.Equal("NULL", Sql.Run("type", "FDistribution", "5,4", "var"));
+        Assert.Equal("NULL", Sql.Run("type", "FDistribution", "5,6", "skew"));
+        Sql.Near(Sql.Run("type", "FDistribution", "5,10", "var"), 10, 1.3541666667);
+    }
+
+    [Theory]
+    [InlineData("GammaDistribution", "2.5,1", "hazard", "40", 0.9634253879)]
+    [InlineData("GammaDistribution", "2.5,1", "chf", "45", 39.5415448095)]
+    [InlineData("LaplaceDistribution", "0,1", "chf", "40", 40.6931471806)]
+    [InlineData("LogisticDistribution", "0,1", "chf", "40", 40)]
+    [InlineData("LogNormalDistribution", "0,1", "chf", "5000", 39.3456547268)]
+    [InlineData("FDistribution", "5,10", "chf", "5000", 36.6605399131)]
+    [InlineData("BetaDistribution", "2,5", "hazard", "0.9999", 49999.1665972)]
+    [InlineData("CauchyDistribution", "0,1", "chf", "1e10", 24.1705808158)]
+    public void UpperTailsKeepTheirPrecision(string type, string text, string member, string x, double expected)
+    {
+        Sql.Near(Sql.Run("type", type, text, member, x), 9, expected);
+    }
+
+    [Fact]
+    public void SymmetryAndLowestDensityOfTheShape()
+    {
+        Assert.Equal("True", Sql.Run("static", "BernoulliDistribution", "_symmetric", "0", "0.5"));
+        Assert.Equal("True", Sql.Run("type", "BinomialDistribution", "9,0.5", "symmetric"));
+        Assert.Equal("False", Sql.Run("type", "BinomialDistribution", "10,0.3", "symmetric"));
+        Sql.Near(Sql.Run("type", "BetaDistribution", "0.5,0.5", "pdf_min"), 9, 0.6366197724);
+    }
 }
