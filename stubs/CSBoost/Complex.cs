@@ -44,11 +44,16 @@ namespace CSBoost
 
         public Complex Conjugate() { return new Complex(re, -im); }
 
-        /// <summary>Written as 'a + bi' (a negative b as 'a + -bi'), which SqlComplex.Parse reads back.</summary>
+        /// <summary>
+        /// Written as 'a + bi' (a negative b as 'a + -bi'), which SqlComplex.Parse reads back: the
+        /// only '+' is the separator, so an exponent is written without its sign ('1E20').
+        /// </summary>
         public override string ToString()
         {
-            return re.ToString(CultureInfo.CurrentCulture) + " + " + im.ToString(CultureInfo.CurrentCulture) + "i";
+            return Part(re) + " + " + Part(im) + "i";
         }
+
+        static string Part(double value) { return value.ToString(CultureInfo.CurrentCulture).Replace("E+", "E"); }
 
         public static bool operator ==(Complex a, Complex b) { return a.re == b.re && a.im == b.im; }
         public static bool operator !=(Complex a, Complex b) { return !(a == b); }

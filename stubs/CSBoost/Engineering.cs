@@ -71,12 +71,14 @@ namespace CSBoost
         public static double sph_bessel(uint n, double x) { return SpecialFunctions.SphericalBesselJ(n, x); }
         public static double sph_neumann(uint n, double x) { return SpecialFunctions.SphericalBesselY(n, x); }
 
-        // ---- Carlson's symmetric elliptic integrals, by duplication to a relative error near 1e-16
+        // ---- Carlson's symmetric elliptic integrals, by duplication to a relative error near 1e-16;
+        // infinite where the integrand is not integrable at 0 (two of x, y, z are 0, or y is 0 in RC)
 
         static double Max(params double[] values) { return values.Max(); }
 
         public static double ellint_rf(double x, double y, double z)
         {
+            if (x * y + y * z + z * x == 0) return double.PositiveInfinity;
             double a = (x + y + z) / 3;
             double q = System.Math.Pow(3e-16, -1.0 / 6) * Max(System.Math.Abs(a - x), System.Math.Abs(a - y), System.Math.Abs(a - z));
             while (q >= System.Math.Abs(a))
@@ -91,6 +93,7 @@ namespace CSBoost
 
         public static double ellint_rd(double x, double y, double z)
         {
+            if (x + y == 0 || z == 0) return double.PositiveInfinity;
             double a = (x + y + 3 * z) / 5, sum = 0, factor = 1;
             double q = System.Math.Pow(0.25e-16, -1.0 / 6) * Max(System.Math.Abs(a - x), System.Math.Abs(a - y), System.Math.Abs(a - z));
             while (q >= System.Math.Abs(a))
@@ -108,6 +111,7 @@ namespace CSBoost
         public static double ellint_rc(double x, double y)
         {
             if (y < 0) return System.Math.Sqrt(x / (x - y)) * ellint_rc(x - y, -y);
+            if (y == 0) return double.PositiveInfinity;
             double a = (x + 2 * y) / 3;
             double q = System.Math.Pow(3e-16, -1.0 / 8) * System.Math.Abs(a - x);
             while (q >= System.Math.Abs(a))
@@ -121,6 +125,7 @@ namespace CSBoost
 
         public static double ellint_rj(double x, double y, double z, double p)
         {
+            if (x * y + y * z + z * x == 0) return double.PositiveInfinity;
             double a = (x + y + z + 2 * p) / 5, sum = 0, factor = 1;
             double delta = (p - x) * (p - y) * (p - z);
             double q = System.Math.Pow(0.25e-16, -1.0 / 6) * Max(System.Math.Abs(a - x), System.Math.Abs(a - y), System.Math.Abs(a - z), System.Math.Abs(a - p));
@@ -161,7 +166,7 @@ namespace CSBoost
             }, () => ellint_1(k));
         }
 
-        public static double ellint_2(double k) { return ellint_rf(0, 1 - k * k, 1) - k * k / 3 * ellint_rd(0, 1 - k * k, 1); }
+        public static double ellint_2(double k) { return k * k == 1 ? 1 : ellint_rf(0, 1 - k * k, 1) - k * k / 3 * ellint_rd(0, 1 - k * k, 1); }
 
         public static double ellint_2(double k, double phi)
         {

@@ -15,6 +15,14 @@ public class EngineeringTests
     }
 
     [Fact]
+    public void ComplexTextOfAnyMagnitudeReadsBack()
+    {
+        string printed = Sql.Run("type", "SqlComplex", "1e20 + -2.5e-20i");
+        Assert.Equal("1E20 + -2.5E-20i", printed);
+        Assert.Equal(printed, Sql.Run("type", "SqlComplex", printed));
+    }
+
+    [Fact]
     public void ComplexTextWithTwoSeparatorsGivesTheCodesError()
     {
         Assert.StartsWith("SqlComplex: could not parse input string '1+2+3i'", Sql.Error("type", "SqlComplex", "1+2+3i"));
@@ -87,6 +95,15 @@ public class EngineeringTests
     public void EngineeringFunctionsGiveTheirValues(string call, double expected)
     {
         Sql.Near(Sql.Run(("function " + call).Split(' ')), 8, expected);
+    }
+
+    [Fact]
+    public void EllipticIntegralsAtTheirSingularitiesEndAtOnce()
+    {
+        Assert.Equal("1", Sql.Run("function", "EllintC2", "1"));
+        Assert.Equal("1", Sql.Run("function", "EllintC2", "-1"));
+        foreach (string call in new[] { "EllintC1 1", "EllintC3 1 0.5", "EllintRf 0 0 1", "EllintRd 0 0 1", "EllintRc 1 0" })
+            Assert.Equal("Arithmetic Overflow.", Sql.Error(("function " + call).Split(' ')));
     }
 
     [Fact]
