@@ -366,7 +366,7 @@ public struct Matrix : INullable, IBinarySerialize
         return _Transpose(this);
     }
 
-    public Matrix _Transpose(Matrix a)
+    public static Matrix _Transpose(Matrix a)
     {
         // Row and column are exchanged on every element, and the dimensions are swapped to match.
         Matrix result = a.Clone();
@@ -731,6 +731,8 @@ public struct GetMatrix : IBinarySerialize
     /// </summary>
     public Matrix Terminate()
     {
+        if (m.m_Null)
+            return Matrix.Null;
         m.nrows = maxrow;
         m.ncols = maxcol;
         // If (1,1) is missing, indices start above 1, which is reported separately from a gap.

@@ -12,4 +12,4 @@ if (double.IsNaN(result)) {
 } else if(!double.IsNaN(group.result)) {
     result += group.result;
 }}
-            public SqlDouble Terminate() { return (SqlDouble)result; }} }
+            public SqlDouble Terminate() { return double.IsNaN(result) ? SqlDouble.Null : (SqlDouble)result; }} }

@@ -100,8 +100,8 @@ namespace SQLStatistics {
 
         public SqlDouble Terminate() {
 
-            // Also fires with zero rows, since k is then 0 and... no: with no rows k is 0, so the
-            // check passes and element 0 of an empty list is read.
+            // return null if no data provided
+            if (this.theNumbers.Count == 0) return SqlDouble.Null;
             if (this.theNumbers.Count < this.k) {
                 throw new Exception(String.Format("Large: {0:#,###}{1:G} largest value was requested but only {2:#,###} rows were supplied.", this.k, Constants.comparative(this.k), this.theNumbers.Count));
             }

@@ -99,6 +99,8 @@ namespace SQLStatistics
 
         public SqlDouble Terminate() {
 
+            // return null if no data provided
+            if (this.theNumbers.Count == 0) return SqlDouble.Null;
             if (this.theNumbers.Count < this.k) {
                 throw new Exception(String.Format("Small: {0:#,###}{1:G} smallest value was requested but only {2:#,###} rows were supplied.", this.k, Constants.comparative(this.k), this.theNumbers.Count));
             }

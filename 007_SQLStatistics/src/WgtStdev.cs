@@ -46,8 +46,7 @@ namespace SQLStatistics {
 		}
 
 		/// <summary>
-		/// Same update as Accumulate with the whole group treated as one value at its mean. It does
-		/// not add Group.S.
+		/// Same update as Accumulate with the whole group treated as one value at its mean.
 		/// </summary>
 		public void Merge(WgtStdev Group) {
 			if (!Group.m_null){

@@ -43,8 +43,7 @@ namespace SQLStatistics {
 		}
 
 		/// <summary>
-		/// Same update as Accumulate with the whole group treated as one value at its mean. It does
-		/// not add Group.S.
+		/// Same update as Accumulate with the whole group treated as one value at its mean.
 		/// </summary>
 		public void Merge(WgtStdevP Group) {
 			double new_sumweight = this.sumweight + Group.sumweight;

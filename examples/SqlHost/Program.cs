@@ -158,7 +158,7 @@ public static class SqlHost
         for (int r = 0; r < rows.Count; r++)
         {
             object target = instances[parts == 1 || r < rows.Count / 2 ? 0 : 1];
-            accumulate.Invoke(target, Convert(accumulate.GetParameters(), Split(rows[r], columns)));
+            Invoke(accumulate, target, Split(rows[r], columns));
         }
         for (int i = 0; i < parts; i++)
             instances[i] = Load(type, Store(instances[i]));
@@ -203,12 +203,23 @@ public static class SqlHost
         object[] values = Convert(method.GetParameters(), args);
         // SQL Server gives NULL without a call for a NULL argument where OnNullCall is false.
         if (attribute != null && !attribute.OnNullCall && values.Any(IsNull)) return null;
-        return method.Invoke(target, values);
+        return Invoke(method, target, values);
     }
 
     static object Invoke(MethodInfo method, object target, string[] args)
     {
-        return method.Invoke(target, Convert(method.GetParameters(), args));
+        return Invoke(method, target, Convert(method.GetParameters(), args));
+    }
+
+    /// <summary>As SQL Server does, a NULL for a parameter of a .NET value type is refused.</summary>
+    static object Invoke(MethodInfo method, object target, object[] values)
+    {
+        ParameterInfo refused = method.GetParameters().FirstOrDefault(p => values[p.Position] == null
+            && p.ParameterType.IsValueType && Nullable.GetUnderlyingType(p.ParameterType) == null);
+        if (refused != null)
+            throw new ArgumentException(string.Format("'{0}.{1}' failed because parameter {2} ({3}) is not allowed to be null.",
+                method.DeclaringType.Name, method.Name, refused.Position + 1, refused.Name));
+        return method.Invoke(target, values);
     }
 
     // ---- values

@@ -74,6 +74,7 @@ public class MatrixTests
     {
         Assert.Equal("-2", Sql.Run("static", "Matrix", "_Determ", "1,2/3,4"));
         Assert.Equal("19,22/43,50", M(Sql.Run("static", "Matrix", "_Mult", "1,2/3,4", "5,6/7,8")));
+        Assert.Equal("1,4/2,5/3,6", M(Sql.Run("static", "Matrix", "_Transpose", "1,2,3/4,5,6")));
         Assert.Equal("1\t1\t1\n1\t2\t2\n2\t1\t3\n2\t2\t4", Sql.Run("table", "MatrixElements", "1,2/3,4"));
     }
 
@@ -105,6 +106,8 @@ public class MatrixTests
     [InlineData("FiboSeries 0 6", "0,1,1,2,3,5")]
     [InlineData("FiboSeries 62 4", "4052739537881,6557470319842,10610209857723,17167680177565")]
     [InlineData("FiboSeries 64 2", "10610209857723,17167680177565")]
+    [InlineData("FiboSeries 71 1", "308061521170129")]
+    [InlineData("FiboSeries 75 4", "2111485077978050,3416454622906707,5527939700884757,8944394323791464")]
     [InlineData("PrimeSeries 10 3", "11,13,17")]
     [InlineData("PrimeSeries 0 3", "2,3,5")]
     public void SeriesTables(string call, string expected)

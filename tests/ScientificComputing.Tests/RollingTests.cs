@@ -118,6 +118,13 @@ public class RollingTests
     }
 
     [Fact]
+    public void NullForAValueTypeParameterIsRefused()
+    {
+        Assert.Equal("'RollingSum.Result' failed because parameter 1 (Value) is not allowed to be null.",
+            Sql.RowsError("NULL,1\n3,2", "type", "RollingSum", "0", "Result"));
+    }
+
+    [Fact]
     public void ResetClearAndExpiry()
     {
         Assert.Equal("0", Sql.Run("type", "RollingSum", "3", "Reset"));

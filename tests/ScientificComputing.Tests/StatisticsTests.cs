@@ -93,6 +93,19 @@ public class StatisticsTests
     }
 
     [Theory]
+    [InlineData("Large")]
+    [InlineData("Small")]
+    [InlineData("GetMatrix")]
+    [InlineData("SumProduct")]
+    [InlineData("SumX2MY2")]
+    [InlineData("SumX2PY2")]
+    [InlineData("SumXMY2")]
+    public void AggregateOverNoRowsIsNull(string aggregate)
+    {
+        Assert.Equal("NULL", Sql.Rows("", "aggregate", aggregate));
+    }
+
+    [Theory]
     [InlineData(2, "2nd")]
     [InlineData(3, "3rd")]
     [InlineData(4, "4th")]
