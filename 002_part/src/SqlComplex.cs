@@ -189,24 +189,32 @@ public struct SqlComplex : INullable
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public SqlComplex Add(SqlComplex a)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(cplx + a.cplx);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public SqlComplex Sub(SqlComplex a)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(cplx - a.cplx);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public SqlComplex Mul(SqlComplex a)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(cplx * a.cplx);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public SqlComplex Div(SqlComplex a)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(cplx / a.cplx);
     }
 
@@ -529,72 +537,96 @@ public struct SqlComplex : INullable
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _Add(SqlComplex a, SqlComplex b)
     {
+        if (a.IsNull || b.IsNull)
+            return Null;
         return new SqlComplex(a.Value + b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _AddR(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value + b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _AddI(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value + new CSBoost.Complex(0, b.Value));
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _Sub(SqlComplex a, SqlComplex b)
     {
+        if (a.IsNull || b.IsNull)
+            return Null;
         return new SqlComplex(a.Value - b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _SubR(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value - b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _SubI(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value - new CSBoost.Complex(0, b.Value));
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _Mul(SqlComplex a, SqlComplex b)
     {
+        if (a.IsNull || b.IsNull)
+            return Null;
         return new SqlComplex(a.Value * b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _MulR(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value * b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _MulI(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value * new CSBoost.Complex(0, b.Value));
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _Div(SqlComplex a, SqlComplex b)
     {
+        if (a.IsNull || b.IsNull)
+            return Null;
         return new SqlComplex(a.Value / b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _DivR(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value / b.Value);
     }
 
     [SqlMethod(SystemDataAccess = SystemDataAccessKind.Read)]
     public static SqlComplex _DivI(SqlComplex a, SqlDouble b)
     {
+        if (a.IsNull)
+            return Null;
         return new SqlComplex(a.Value / new CSBoost.Complex(0, b.Value));
     }
 
