@@ -94,6 +94,9 @@ namespace SQLStatistics
         {
             double T, Ti, ti, t, x2;
             T = 0d; // the chi-squared sum over all cells
+            double N = 0d; // the grand total of all values
+            foreach (cell ce in cells)
+                N += ce.value;
             // With duplicates rejected and indexes at least 1, count equal to maxrow*maxcol means
             // every cell exists; 3x3 needs 9 rows.
             if (maxcol * maxrow != count)
@@ -110,9 +113,9 @@ namespace SQLStatistics
                     ti = 0d;
                     for (int k = 1; k <= maxrow; k++)
                         ti += cells.Find(p => p.row == k && p.col == j).value;
-                    // Expected count divides by count, the number of cells, not by the grand total
-                    // of values; Ti 6, ti 9, count 9 gives 6.
-                    t = Ti * ti / count;
+                    // Expected count divides the product of the row and column totals by the grand
+                    // total of values.
+                    t = Ti * ti / N;
                     double x = cells.Find(p => p.row == i && p.col == j).value;
                     // A zero expected value yields NaN or infinity rather than an exception.
                     x2 = (x - t) * (x - t) / t;
