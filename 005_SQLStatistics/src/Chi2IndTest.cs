@@ -17,8 +17,8 @@ namespace SQLStatistics
     public struct Chi2IndTest : IBinarySerialize
     {
         /// <summary>
-        /// Counts accepted cells; Terminate also uses it as the grand total divisor and the
-        /// required cell count, and Read uses it as the number of serialized cells.
+        /// Counts accepted cells; Terminate also uses it as the required cell count, and Read
+        /// uses it as the number of serialized cells.
         /// </summary>
         private int count; // count on the number of rows read
         /// <summary>
@@ -100,6 +100,9 @@ namespace SQLStatistics
             // means every cell is present; a 2x3 table needs 6 rows.
             if (maxcol * maxrow != count)
                 throw new Exception(string.Format("Chi2IndTest: data missing - for {0:G} rows and {1:G} columns {2:G} data points are required, but only {3:G} were received", maxrow, maxcol, maxcol * maxrow, count));
+            double N = 0d; // the grand total of all cell values
+            foreach (cell ce in cells)
+                N += ce.value;
             for (int i = 1; i <= maxrow; i++)
             {
                 Ti = 0d;
@@ -112,9 +115,9 @@ namespace SQLStatistics
                     ti = 0d;
                     for (int k = 1; k <= maxrow; k++)
                         ti += cells.Find(p => p.row == k && p.col == j).value;
-                    // Expected count is row total times column total divided by count, the number
-                    // of cells, not the sum of all values; e.g. Ti 10, ti 12, count 4 gives 30.
-                    t = Ti * ti / count;
+                    // Expected count is row total times column total divided by the grand total,
+                    // the sum of all values; e.g. Ti 10, ti 12, total 40 gives 3.
+                    t = Ti * ti / N;
                     double x = cells.Find(p => p.row == i && p.col == j).value;
                     // A zero expected value makes this term divide by zero, giving NaN or infinity
                     // rather than an exception.
