@@ -61,6 +61,11 @@ public struct Kurtosis
             m_null = false;
         }
 		
+		if (Group.n == 0)
+		{
+			return;
+		}
+		
 		double delta = Group.mu - mu;
 		double delta_n = delta / (Group.n + n );
 		mu += Group.n * delta_n;
@@ -76,7 +81,7 @@ public struct Kurtosis
 
    public SqlDouble Terminate()
     {
-		if (m_null) 
+		if (m_null || n < 4 || M2 == 0) 
 		{
 			return SqlDouble.Null;
 		}
@@ -84,8 +89,7 @@ public struct Kurtosis
 		// Kurtosis - adjusted redicting biased nature of large n approximation
 		// Kurtosis
 		double n0 = (n + 1d) * n * (n - 1d) / ((n - 2d) * (n - 3d));
-		// The small-sample correction divides by (n-2)(n-3), so fewer than four values give
-		// infinite or meaningless output.
+		// The small-sample correction divides by (n-2)(n-3), so it needs four values.
 		double n1 = 3 * Math.Pow((n - 1),2) / ((n - 2) * (n - 3)); 
 		// Adding 3 turns the excess estimate into plain kurtosis; KurtosisExcess omits it.
 		double kurt = (n0 / M2) * (M4 / M2) - n1 + 3;
