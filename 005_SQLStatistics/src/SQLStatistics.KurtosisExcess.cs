@@ -58,6 +58,10 @@ public struct KurtosisExcess
             m_null = false;
         }
 		
+		if (Group.n == 0)
+		{
+			return;
+		}
 		double delta = Group.mu - mu;
 		double delta_n = delta / (Group.n + n );
 		mu += Group.n * delta_n;
@@ -73,7 +77,7 @@ public struct KurtosisExcess
 
    public SqlDouble Terminate()
     {
-		if (m_null) 
+		if (m_null || n < 4 || M2 == 0) 
 		{
 			return SqlDouble.Null;
 		}
