@@ -116,6 +116,11 @@ public struct Large : Microsoft.SqlServer.Server.IBinarySerialize
 
     public SqlDouble Terminate()
     {
+		if (theNumbers.Count == 0)
+		{
+			return SqlDouble.Null;
+		}
+		
 		// Fewer than k values means the k-th largest does not exist.
 		if (theNumbers.Count < k) 
 		{
