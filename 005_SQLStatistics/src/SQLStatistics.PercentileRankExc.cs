@@ -116,7 +116,7 @@ public struct PercentileRankExc
         // The +1 is the exclusive form. Example: 3 rows, rankee equal to the middle one, gives 1/4
         // = 0.25.
         double n = above + below + same + 1;
-        if (same == 0)
+        if (same == 0 && below > 0)
         {
             // Example: neighbours 10 and 20 with rankee 14 add 0.4 of a row to the count below.
             r += (rankee - inferior) / (superior - inferior);
