@@ -107,10 +107,10 @@ public struct RankAvg
             throw new Exception(string.Format("RankAvg: the value to rank {0:G} was not found in the list of values supplied", rankee));
         }
 
-        // Example: values 9, 7, 7, 5 ranking 7 descending give below 1 and same 2, so 1 + 1 + 2/2
-        // = 3. That is the mean of ranks 2 and 3 only because same counts whole rows; keep both
+        // Example: values 9, 7, 7, 5 ranking 7 descending give below 1 and same 2, so 1 + 1 + (2 - 1)/2
+        // = 2.5. That is the mean of ranks 2 and 3; keep both
         // branches on the same tie rule.
-        double r = (asc) ? above + 1 + (same - 1) / 2.0 : below + 1 + same / 2.0;
+        double r = (asc) ? above + 1 + (same - 1) / 2.0 : below + 1 + (same - 1) / 2.0;
         
         return (new SqlDouble(r));
     }
