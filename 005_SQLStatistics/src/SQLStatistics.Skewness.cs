@@ -59,6 +59,10 @@ public struct Skewness
 		
 		// Pairwise merge of moments; M3 again uses both sides' M2 before it is changed. With an
 		// empty side delta_n is 0, so the other side passes through unchanged.
+		if (Group.n == 0)
+		{
+			return;
+		}
 		double delta = Group.mu - mu;
 		double delta_n = delta / (Group.n + n );
 		mu += Group.n * delta_n;
@@ -70,14 +74,14 @@ public struct Skewness
 
    public SqlDouble Terminate()
     {
-		if (m_null) 
+		if (m_null || n < 3 || M2 == 0) 
 		{
 			return SqlDouble.Null;
 		}
 		
 		double sigma = Math.Sqrt(M2);
 		// Gives the sample skewness g1, then multiplies by sqrt(n(n-1))/(n-2) for the adjusted
-		// form; n of 2 divides by zero.
+		// form, which needs three values.
 		double skew = Math.Sqrt(n) * M3 / Math.Pow(sigma,3);
 		skew *= Math.Sqrt(n * (n - 1)) / (n - 2);
 		
