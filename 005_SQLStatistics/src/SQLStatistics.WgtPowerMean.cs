@@ -95,9 +95,9 @@ public struct WgtPowerMean
 		{
 			return(SqlDouble.Null);
 		}
-		// A zero total returns 0 before the power is undone. With p = 0 this means the log sum was
-		// zero, giving 0 where exp would give 1.
-		if (total == 0) 
+		// A zero total returns 0 before the power is undone, except with p = 0 and a nonzero weight,
+		// where the log sum of zero goes on to exp and gives 1.
+		if (total == 0 && (power != 0 || weight == 0)) 
 		{
             // special case 0/0
             return(new SqlDouble(0));
