@@ -247,7 +247,7 @@ public class Scalars
     {
         ValidateKey();
         if ((x.IsNull) || (b.IsNull) || q.IsNull) return SqlDouble.Null;
-        return new SqlDouble(CSBoost.XMath.ibetac_inva(x.Value, b.Value, q.Value));
+        return new SqlDouble(CSBoost.XMath.ibetac_inva(b.Value, x.Value, q.Value));
     }
 
     [Microsoft.SqlServer.Server.SqlFunction(SystemDataAccess = SystemDataAccessKind.Read)]

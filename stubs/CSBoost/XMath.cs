@@ -63,8 +63,8 @@ namespace CSBoost
         /// <summary>The a for which ibeta(a, b, x) = p (b comes first).</summary>
         public static double ibeta_inva(double b, double x, double p) { return tools.solve(a => -ibeta(a, b, x), -p, 0, double.PositiveInfinity, 1); }
 
-        /// <summary>The a for which ibetac(a, b, x) = q (x comes first).</summary>
-        public static double ibetac_inva(double x, double b, double q) { return tools.solve(a => ibetac(a, b, x), q, 0, double.PositiveInfinity, 1); }
+        /// <summary>The a for which ibetac(a, b, x) = q (b comes first).</summary>
+        public static double ibetac_inva(double b, double x, double q) { return tools.solve(a => ibetac(a, b, x), q, 0, double.PositiveInfinity, 1); }
 
         /// <summary>The b for which ibeta(a, b, x) = p.</summary>
         public static double ibeta_invb(double a, double x, double p) { return tools.solve(b => ibeta(a, b, x), p, 0, double.PositiveInfinity, 1); }
