@@ -134,12 +134,13 @@ namespace SQLStatistics
 
                     denominator = Math.Sqrt((M2x + M2y) / (Nx + Ny - 2)); // Somewhat arbitrary - make sure we don't end up dividing by zero because M2x = M2y = 0
                     // A zero pooled standard deviation becomes the smallest positive double, so t
-                    // turns very large (or 0 when the means match).
+                    // is 0 when the means match, and null when it is not finite.
                     if (denominator == 0.0) { denominator = double.Epsilon; }
                     denominator = denominator * Math.Sqrt(1.0 / (double)Nx + 1.0 / (double)Ny);
 
 
                     t = (Ex - Ey) / denominator;
+                    if (double.IsNaN(t) || double.IsInfinity(t)) { return SqlDouble.Null; }
 
                     break;
 
@@ -159,6 +160,7 @@ namespace SQLStatistics
                     denominator = Math.Sqrt(dx + dy);
 
                     t = (Ex - Ey) / denominator;
+                    if (double.IsNaN(t) || double.IsInfinity(t)) { return SqlDouble.Null; }
                     // z is the Welch effective degrees of freedom. Only t is returned from this
                     // aggregate.
                     double z = (dx + dy) * (dx + dy) / (dx * dx / (Nx - 1) + dy * dy / (Ny - 1));

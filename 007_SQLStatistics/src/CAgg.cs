@@ -443,6 +443,7 @@ namespace SQLStatistics
                     q = (VarDivNx + VarDivNy) * (VarDivNx + VarDivNy) / (VarDivNx * VarDivNx / (Nx - 1) + VarDivNy * VarDivNy / (Ny - 1));
                     break;
             }
+            if (double.IsNaN(tvalue) || double.IsInfinity(tvalue)) return SqlDouble.Null;
             return new SqlDouble(tvalue);
         }
     }
