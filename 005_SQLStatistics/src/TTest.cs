@@ -177,6 +177,7 @@ namespace SQLStatistics
                     dy = variance_y / Ny;
 
                     denominator = Math.Sqrt(dx + dy);
+                    if (denominator == 0.0) { return SqlDouble.Null; }
 
                     t = (Ex - Ey) / denominator;
                     // This is the Welch–Satterthwaite effective degrees of freedom. It is usually

@@ -187,6 +187,7 @@ namespace SQLStatistics
                     double VarDivNx=SDx/Nx;
                     double VarDivNy=SDy/Ny;
                     SD=Math.Sqrt(VarDivNx+VarDivNy);
+                    if (SD == 0) return SqlDouble.Null;
                     tvalue = (Ex - Ey) / SD;
                     // The Welch-Satterthwaite degrees of freedom, which may be fractional.
                     q=(VarDivNx+VarDivNy)*(VarDivNx+VarDivNy)/(VarDivNx*VarDivNx/(Nx-1)+VarDivNy*VarDivNy/(Ny-1));
