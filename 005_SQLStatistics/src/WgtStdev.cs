@@ -40,7 +40,7 @@ namespace SQLStatistics
             // either is overwritten. Example: rows (2,1) then (4,3) give R = 2*3/4 = 1.5, S = 0 +
             // 1*2*1.5 = 3, mean = 3.5 and sumweight = 4.
             double diff = value.Value - this.mean;
-            double R = diff*weight.Value/temp_sumweight;
+            double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
@@ -50,8 +50,8 @@ namespace SQLStatistics
         {
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
-            double R = diff*Group.sumweight/temp_sumweight;
-            S = S + sumweight*diff*R;
+            double R = Group.sumweight == 0 ? 0 : diff*Group.sumweight/temp_sumweight;
+            S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
             count = count + Group.count;
@@ -109,7 +109,7 @@ namespace SQLStatistics
             }
             double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
             double diff = value.Value - this.mean;
-            double R = diff*weight.Value/temp_sumweight;
+            double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
@@ -124,8 +124,8 @@ namespace SQLStatistics
             }
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
-            double R = diff*Group.sumweight/temp_sumweight;
-            S = S + sumweight*diff*R;
+            double R = Group.sumweight == 0 ? 0 : diff*Group.sumweight/temp_sumweight;
+            S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
             V2 = V2 + Group.V2;

@@ -38,7 +38,7 @@ namespace SQLStatistics
             // Order matters here: S uses sumweight and diff from before this row. The first row
             // leaves S at 0 because the old sumweight is 0.
             double diff = value.Value - this.mean;
-            double R = diff*weight.Value/temp_sumweight;
+            double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
@@ -48,7 +48,7 @@ namespace SQLStatistics
         {
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
-            double R = diff*Group.sumweight/temp_sumweight;
+            double R = Group.sumweight == 0 ? 0 : diff*Group.sumweight/temp_sumweight;
             S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
@@ -107,7 +107,7 @@ namespace SQLStatistics
             }
             double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
             double diff = value.Value - this.mean;
-            double R = diff*weight.Value/temp_sumweight;
+            double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;
@@ -124,7 +124,7 @@ namespace SQLStatistics
             }
             double temp_sumweight = sumweight + Group.sumweight;
             double diff = Group.mean - mean;
-            double R = diff*Group.sumweight/temp_sumweight;
+            double R = Group.sumweight == 0 ? 0 : diff*Group.sumweight/temp_sumweight;
             S = S + Group.S + sumweight*diff*R;
             mean = mean + R;
             sumweight = temp_sumweight;

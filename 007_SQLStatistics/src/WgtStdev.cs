@@ -32,7 +32,7 @@ namespace SQLStatistics {
 
 			double new_sumweight = this.sumweight + Weight.Value;
 			double delta = Value.Value - this.mean;
-			double R = delta * Weight.Value / new_sumweight;
+			double R = Weight.Value == 0 ? 0 : delta * Weight.Value / new_sumweight;
 
 			// S must be updated from the old sum of weights and the old mean, before either
 			// changes.
@@ -54,7 +54,7 @@ namespace SQLStatistics {
 			}
 			double new_sumweight = this.sumweight + Group.sumweight;
 			double delta = Group.mean - this.mean;
-			double R = delta * Group.sumweight / new_sumweight;
+			double R = Group.sumweight == 0 ? 0 : delta * Group.sumweight / new_sumweight;
 
 			this.S = this.S + Group.S + this.sumweight * delta * R;
 			this.mean = this.mean + R;

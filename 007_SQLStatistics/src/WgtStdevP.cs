@@ -32,7 +32,7 @@ namespace SQLStatistics {
 			double delta = Value.Value - this.mean;
 			// R is the shift in the mean. S uses the old sum of weights times delta times R, so S
 			// must be updated before the mean and the sum of weights.
-			double R = delta * Weight.Value / new_sumweight;
+			double R = Weight.Value == 0 ? 0 : delta * Weight.Value / new_sumweight;
 
 			this.S = this.S + this.sumweight * delta * R;
 			this.mean = this.mean + R;
@@ -48,7 +48,7 @@ namespace SQLStatistics {
 		public void Merge(WgtStdevP Group) {
 			double new_sumweight = this.sumweight + Group.sumweight;
 			double delta = Group.mean - this.mean;
-			double R = delta * Group.sumweight / new_sumweight;
+			double R = Group.sumweight == 0 ? 0 : delta * Group.sumweight / new_sumweight;
 
 			this.S = this.S + Group.S + this.sumweight * delta * R;
 			this.mean = this.mean + R;
