@@ -95,10 +95,10 @@ public struct TruncatedMean : IBinarySerialize
 
         theNumbers.Sort();
 
-        // For example, count 20 and discardpc 10 give floor(200 / 200) = 1, so one value is
-        // dropped from each end and 18 are averaged. Because discardpc is below 50, truncnum stays
+        // For example, count 20 and discardpc 10 give floor(200 / 100) = 2, so two values are
+        // dropped from each end and 16 are averaged. Because discardpc is below 50, truncnum stays
         // below count / 2, so at least one value is always averaged.
-        Int32 truncnum      = (Int32) Math.Floor ((count * discardpc) / 200.0);
+        Int32 truncnum      = (Int32) Math.Floor ((count * discardpc) / 100.0);
 
         Int32 numused       = 0;
 
@@ -964,10 +964,13 @@ public struct PercentileRankInc
         Double  num     = below - 1L;
         Double  denom   = above + below + same - 1L;
 
-        // When rankee itself occurs, no interpolation is needed. Otherwise the check above
-        // guarantees values exist on both sides, so inferior and superior are real data.
+        // When rankee itself occurs, no interpolation is needed and its rank is below / (n - 1).
+        // Otherwise the check above guarantees values exist on both sides, so inferior and
+        // superior are real data.
         if (same == 0L)
             num    += ((this.rankee - this.inferior) / (this.superior - this.inferior));
+        else
+            num    += 1.0;
 
         return new SqlDouble (num / denom);
 	}

@@ -372,8 +372,8 @@ namespace SQLStatistics
             theNumbers.Sort();
             int nnn = theNumbers.Count;
             // The number of sorted values dropped from each end. For n = 20 and discard 10,
-            // 20*10/200 = 1, so one is dropped from each end.
-            int discardterms = (int)Math.Floor(nnn * discardpc / 200);
+            // 20*10/100 = 2, so two are dropped from each end.
+            int discardterms = (int)Math.Floor(nnn * discardpc / 100);
             double result = 0;
             int ctr = 0;
             for (int j = discardterms; j < nnn - discardterms; j++)
