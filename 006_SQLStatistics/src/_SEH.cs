@@ -192,11 +192,11 @@ namespace SQLStatistics
 			this.theNumbers.Sort();
 
 			int nOb = this.theNumbers.Count;
-			// discardpc is a percentage split over both sides, so each side drops floor(n * pc /
-			// 200) values. For n = 10 and pc = 20 that is 1 from each end, leaving 8. This follows
-			// the parameter as the code uses it; since pc is below 50, nDisc is below n/4 and nRet
+			// discardpc is a percentage per side, so each side drops floor(n * pc /
+			// 100) values. For n = 10 and pc = 20 that is 2 from each end, leaving 6. This follows
+			// the parameter as the code uses it; since pc is below 50, nDisc is below n/2 and nRet
 			// stays positive.
-			int nDisc = (int)Math.Floor(nOb * this.discardpc / 200);
+			int nDisc = (int)Math.Floor(nOb * this.discardpc / 100);
 			double TrMn = 0;
 			int nRet = 0;
 		    for (int i = nDisc; i < nOb - nDisc; i ++)
@@ -1030,7 +1030,7 @@ namespace SQLStatistics
             // The rank is (count below) / (n - 1). When rankee is absent, it is interpolated
             // linearly between its neighbours. Example: data 1, 3, 5 with rankee 4 gives below =
             // 2, so (1 + 0.5) / 2 = 0.75.
-            double rank = this.below - 1;
+            double rank = this.same == 0 ? this.below - 1 : this.below;
             double rankden = this.above + this.below + this.same - 1;
             if (this.same == 0)
             {
