@@ -53,7 +53,7 @@ namespace SQLStatistics
                 if (_sigma != sigma.Value) { throw new System.ArgumentException(string.Format("ZStat: sigma - if supplied - must be constant (got both {0:G} and {1:G}).", _sigma, sigma.Value)); }
             }
 
-
+            if (x.IsNull) { return; }
             ++N;
             double dx = x.Value - Ex;
             Ex += (dx / N);

@@ -65,7 +65,7 @@ namespace SQLStatistics
                 if (_sigma != sigma.Value) { throw new System.ArgumentException(string.Format("ZTest: sigma - if supplied - must be constant (got both {0:G} and {1:G}).", _sigma, sigma.Value)); }
             }
 
-
+            if (x.IsNull) { return; }
             ++N;
             double dx = x.Value - Ex;
             Ex += (dx / N);

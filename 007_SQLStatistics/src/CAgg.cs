@@ -245,6 +245,7 @@ namespace SQLStatistics
             // sigma must be greater than 0.
             if (_sigma == 0 && !sigma.IsNull) _sigma = (double)sigma;
             else if (!sigma.IsNull && _sigma != (double)sigma) throw new ArgumentException(String.Format("ZTest: sigma - if supplied - must be constant (got both {0:G} and {1:G}).", _sigma , (double)sigma));
+            if (data.IsNull) return;
 
             N++;
             double delta = (double)data - Ex; Ex += delta / N; M2 += delta * ((double)data - Ex);
@@ -477,6 +478,7 @@ namespace SQLStatistics
             if (!sigma.IsNull && sigma.Value <= 0) throw new ArgumentException(String.Format("ZStat: sigma - if supplied - must be > 0 (got {0:G}).", sigma.Value));
             if (_sigma == 0 && !sigma.IsNull) _sigma = (double)sigma;
             else if (!sigma.IsNull && _sigma != (double)sigma) throw new ArgumentException(String.Format("ZStat: sigma - if supplied - must be constant (got both {0:G} and {1:G}).", _sigma, (double)sigma));
+            if (data.IsNull) return;
 
             N++;
             double delta = (double)data - Ex; Ex += delta / N; M2 += delta * ((double)data - Ex);
