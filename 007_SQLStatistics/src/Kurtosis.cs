@@ -73,6 +73,9 @@ namespace SQLStatistics
 
             // Combines two partial moment sets; M4 and M3 use the old M2 and M3, so M2 must be
             // updated last.
+            if (Group.n == 0){
+                return;
+            }
             double deltaMu = Group.mu - this.mu;
             double deltaMu_div_new_n = deltaMu / (Group.n + n);
 
@@ -86,7 +89,7 @@ namespace SQLStatistics
 		}
 
 		public SqlDouble Terminate() {
-			if (this.m_null){
+			if (this.m_null || n < 4 || M2 == 0){
 				return SqlDouble.Null;
 			}
 			// f1 = (n+1)n(n-1)/((n-2)(n-3)); f1·M4/M2² - f2 is the sample excess kurtosis.
