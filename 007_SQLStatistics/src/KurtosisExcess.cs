@@ -70,6 +70,9 @@ namespace SQLStatistics
 			if (!Group.m_null){
 				m_null = false;
 			}
+			if (Group.n == 0){
+				return;
+			}
 
             // Combines two partial moment sets; M4 and M3 use the old M2 and M3, so M2 must be
             // updated last.
@@ -86,7 +89,7 @@ namespace SQLStatistics
 		}
 
 		public SqlDouble Terminate() {
-			if (this.m_null){
+			if (this.m_null || n < 4 || M2 == 0){
 				return SqlDouble.Null;
 			}
 			// The result is f1·M4/M2² - f2, the sample excess kurtosis, with no +3.
