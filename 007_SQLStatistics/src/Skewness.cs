@@ -58,6 +58,10 @@ namespace SQLStatistics
 				m_null = false;
 			}
 
+            if (Group.n == 0){
+				return;
+			}
+
             // Combines two partial moment sets by their mean gap, weighted by both counts.
             double deltaMu = Group.mu - this.mu;
             double deltaMu_div_new_n = deltaMu / (Group.n + n);
@@ -69,7 +73,7 @@ namespace SQLStatistics
 		}
 
 		public SqlDouble Terminate() {
-			if (this.m_null){
+			if (this.m_null || n < 3 || M2 == 0){
 				return SqlDouble.Null;
 			}
 			double SD = Math.Sqrt(M2);
