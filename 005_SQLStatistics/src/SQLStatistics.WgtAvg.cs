@@ -71,16 +71,16 @@ public struct WgtAvg
             // special case 0/0
             return(new SqlDouble(0));
 		}
-		// A nonzero total over zero weight returns infinity signed like the total, not an error.
+		// A nonzero total over zero weight returns the largest finite value signed like the total.
 		if (weight == 0) 
 		{
             if (total < 0) 
 			{
-                return(new SqlDouble(Double.NegativeInfinity));
+                return(SqlDouble.MinValue);
             }
 			else 
 			{
-                return(new SqlDouble(Double.PositiveInfinity));
+                return(SqlDouble.MaxValue);
             }
 		}
 		

@@ -106,11 +106,11 @@ public struct WgtPowerMean
 		{
             if (total < 0) 
 			{
-                return(new SqlDouble(Double.NegativeInfinity));
+                return(SqlDouble.MinValue);
             }
 			else 
 			{
-                return(new SqlDouble(Double.PositiveInfinity));
+                return(SqlDouble.MaxValue);
             }
 		}
 		

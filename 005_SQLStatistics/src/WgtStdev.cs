@@ -64,14 +64,14 @@ namespace SQLStatistics
             if (S == 0) { return new SqlDouble(0.0); } // note: if mean is -1,1 and S is zero, we don't catch that here.
             if (sumweight == 0)
             {
-                // Weights of mixed sign can leave S negative, and its sign picks the infinity.
+                // Weights of mixed sign can leave S negative, and its sign picks the largest finite value.
                 if (S < 0)
                 {
-                    return new SqlDouble(Double.NegativeInfinity);
+                    return SqlDouble.MinValue;
                 }
                 else
                 {
-                    return new SqlDouble(Double.PositiveInfinity);
+                    return SqlDouble.MaxValue;
                 }
             }
             // Example: S = 3 and sumweight = 4 give sqrt(0.75).
@@ -142,11 +142,11 @@ namespace SQLStatistics
             {
                 if (S<0)
                 {
-                    return new SqlDouble(Double.NegativeInfinity);
+                    return SqlDouble.MinValue;
                 }
                 else
                 {
-                    return new SqlDouble(Double.PositiveInfinity);
+                    return SqlDouble.MaxValue;
                 }
             }
             // c = W/(W*W - V2) turns S into S/(W - V2/W). Example: W = 4 and V2 = 1 + 9 = 10 give

@@ -58,18 +58,18 @@ namespace SQLStatistics
         public SqlDouble Terminate()
         {
             if (count == 0) { return SqlDouble.Null; }
-            // This comes before the zero-weight check, so rows with no spread give 0 rather than
-            // infinity.
+            // This comes before the zero-weight check, so rows with no spread give 0 rather than the
+            // largest finite value.
             if (S == 0) { return new SqlDouble(0.0); } // note: if mean is -1,1 and S is zero, we don't catch that here.
             if (sumweight == 0)
             {
                 if (S < 0)
                 {
-                    return new SqlDouble(Double.NegativeInfinity);
+                    return SqlDouble.MinValue;
                 }
                 else
                 {
-                    return new SqlDouble(Double.PositiveInfinity);
+                    return SqlDouble.MaxValue;
                 }
             }
             // Example: rows (2,1) and (4,3) give S = 3, sumweight = 4 and a variance of 0.75.
@@ -141,11 +141,11 @@ namespace SQLStatistics
             {
                 if (S<0)
                 {
-                    return new SqlDouble(Double.NegativeInfinity);
+                    return SqlDouble.MinValue;
                 }
                 else
                 {
-                    return new SqlDouble(Double.PositiveInfinity);
+                    return SqlDouble.MaxValue;
                 }
             }
             // This is the reliability-weight correction S/(W - V2/W). Example: W = 4 and V2 = 10

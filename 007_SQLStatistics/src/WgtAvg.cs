@@ -44,15 +44,15 @@ namespace SQLStatistics
                 return SqlDouble.Null;
             }
 			// A zero total returns 0 even when the weight is also 0. A zero weight with a nonzero
-			// total returns an infinity of the total's sign.
+			// total returns the largest finite value of the total's sign.
 			if (this.total == 0){
 				return new SqlDouble(0);
 			} else if (this.weight == 0){
 				// Because we can't return NaN from a UDF
 				if (this.total < 0){
-					return new SqlDouble(double.NegativeInfinity);
+					return SqlDouble.MinValue;
 				} else {
-					return new SqlDouble(double.PositiveInfinity);
+					return SqlDouble.MaxValue;
 				}
 			} else {
 				return new SqlDouble(this.total / this.weight);

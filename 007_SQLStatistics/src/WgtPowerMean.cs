@@ -74,9 +74,9 @@ namespace SQLStatistics {
             } else if (this.weight == 0) {
                 // Because we can't return NaN from a UDF
                 if (this.total < 0) {
-                    return new SqlDouble(double.NegativeInfinity);
+                    return SqlDouble.MinValue;
                 } else {
-                    return new SqlDouble(double.PositiveInfinity);
+                    return SqlDouble.MaxValue;
                 }
             } else {
                 if (this.power == 0) {

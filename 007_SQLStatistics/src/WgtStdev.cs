@@ -74,9 +74,9 @@ namespace SQLStatistics {
 				// Because we can't return NaN from a UDF
 				if (this.sumweight == 0){
 					if (this.S < 0){
-						stdev = double.NegativeInfinity;
+						stdev = double.MinValue;
 					} else {
-						stdev = double.PositiveInfinity;
+						stdev = double.MaxValue;
 					}
 				} else {
 					// Example: three weights of 1 give V1 = 3 and V2 = 3, so the factor is 3/6 =

@@ -68,9 +68,9 @@ namespace SQLStatistics {
 				// Because we can't return NaN from a UDF
 				if (this.sumweight == 0){
 					if (this.S < 0){
-						stdev = double.NegativeInfinity;
+						stdev = double.MinValue;
 					} else {
-						stdev = double.PositiveInfinity;
+						stdev = double.MaxValue;
 					}
 				} else {
 					stdev = Math.Sqrt(this.S / this.sumweight);
