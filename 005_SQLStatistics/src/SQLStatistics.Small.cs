@@ -116,6 +116,11 @@ public struct Small : Microsoft.SqlServer.Server.IBinarySerialize
 	
     public SqlDouble Terminate()
     {
+		if (theNumbers.Count == 0)
+		{
+			return SqlDouble.Null;
+		}
+		
 		if (theNumbers.Count < k) 
 		{
 			throw new System.Exception(string.Format("Small: {0:#,###}{1:G} smallest value was requested but only {2:#,###} rows were supplied.", k, Constants.comparative(k), theNumbers.Count));		            
