@@ -117,11 +117,11 @@ namespace SQLStatistics
             double denominator = (above + below + same + 1);
 
             // Now correct for fractional placement
-            if (same == 0)
+            if (same == 0 && below > 0)
             {
-                // When rankee is below every value, inferior is still Double.MinValue and this
-                // fraction is near zero. When rankee is above every value, superior is
-                // Double.MaxValue and the fraction is likewise near zero.
+                // When rankee is below every value, inferior is still Double.MinValue and the rank
+                // stays 0. When rankee is above every value, superior is Double.MaxValue and the
+                // fraction is near zero.
                 numerator += (rankee - inferior) / (superior - inferior);
             }
 
