@@ -558,6 +558,7 @@ namespace SQLStatistics
 		/// </summary>
 		public void Merge(CoVar Group)
 		{
+			if (Group.N == 0) return;
 			// start with difference in means (recall in this case Group refers to p12 and this to p23 respectively
 			double dx = Group.Ex - this.Ex;
 			// The order matters: C must be updated with the N values from before the merge, and
@@ -625,6 +626,7 @@ namespace SQLStatistics
 		/// </summary>
 		public void Merge(CoVarP Group)
 		{
+			if (Group.N == 0) return;
 			// start with difference in means (recall in this case Group refers to p12 and this to p23 respectively
 			double dx = Group.Ex - this.Ex;
 			double dy = Group.Ey - this.Ey;
@@ -766,6 +768,7 @@ namespace SQLStatistics
 			// An empty partial state takes NewX from the group being merged, so the constant
 			// survives when merging into a state that has no rows.
 			if (this.N == 0 && Group.N > 0) this.NewX = Group.NewX;
+			if (Group.N == 0) return;
 
 			
 			// SameAsVAR
@@ -843,6 +846,7 @@ namespace SQLStatistics
 		/// </summary>
 		public void Merge(Steyx Group)
 		{
+			if (Group.N == 0) return;
 			// start with difference in means (recall in this case Group refers to p12 and this to p23 respectively).
 			double delta_x = Group.Ex - this.Ex;			
 			double delta_y = Group.Ey - this.Ey;
@@ -931,6 +935,7 @@ namespace SQLStatistics
 			if (this.N > 0 && Group.N > 0 && this.NewX != Group.NewX)
 				throw new Exception(string.Format("Value of first argument must be constant - it has changed from {0:G} to {1:G}", NewX, Group.NewX));
 			if (this.N == 0 && Group.N > 0) this.NewX = Group.NewX;
+			if (Group.N == 0) return;
 
 			
 			// start with difference in means (recall in this case Group refers to p12 and this to p23 respectively.
@@ -1014,6 +1019,7 @@ namespace SQLStatistics
 		/// </summary>
 		public void Merge(Intercept Group)
 		{
+			if (Group.N == 0) return;
 			// start with difference in means (recall in this case Group refers to p12 and this to p23 respectively.
 			double delta_x = Group.Ex - this.Ex;			
 			double delta_y = Group.Ey - this.Ey;
@@ -1082,6 +1088,7 @@ namespace SQLStatistics
 		/// </summary>
 		public void Merge(Slope Group)
 		{
+			if (Group.N == 0) return;
 			// start with difference in means
 			double delta_x = Group.Ex - this.Ex;			
 			double delta_y = Group.Ey - this.Ey;
