@@ -39,6 +39,8 @@ public class EngineeringTests
         Assert.Equal("0 + 2i", Sql.Run("type", "SqlComplex", "-4 + 0i", "Sqrt"));
         Assert.Equal("3 + 0i", Sql.Run("type", "SqlComplex", "8 + 0i", "LogR", "2"));
         Assert.Equal("4 + 6i", Sql.Run("static", "SqlComplex", "_Add", "1 + 2i", "3 + 4i"));
+        Assert.Equal("NULL", Sql.Run("static", "SqlComplex", "_Add", "NULL", "3 + 4i"));
+        Assert.Equal("NULL", Sql.Run("type", "SqlComplex", "1 + 2i", "Sub", "NULL"));
         Assert.Equal("2 + 0i", Sql.Run("type", "SqlComplex", "1 + 1i", "AssignFromPolar", "2", "0"));
     }
 

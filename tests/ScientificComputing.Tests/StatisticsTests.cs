@@ -87,6 +87,18 @@ public class StatisticsTests
     [InlineData("TriMean", "1\n2\n3", 2)]
     [InlineData("InterQuartileMean", "1\n2", 1.5)]
     [InlineData("InterQuartileRange", "4", 0)]
+    [InlineData("TruncatedMean", "1,10\n2,10\n3,10\n4,10\n5,10\n6,10\n7,10\n8,10\n9,10\n100,10", 5.5)]
+    [InlineData("PercentileRankExc", "10,5\n20,5\n30,5", 0)]
+    [InlineData("ZTest", "11,10,2,2\nNULL,10,2,2\n12,10,2,2\n9,10,2,2", 0.5637)]
+    [InlineData("ZStat", "11,10,NULL\nNULL,10,NULL\n12,10,NULL\n9,10,NULL", 0.7559)]
+    [InlineData("Kurtosis", "1\n2\n3", double.NaN)]
+    [InlineData("KurtosisExcess", "5\n5\n5\n5\n5", double.NaN)]
+    [InlineData("Skewness", "1\n2", double.NaN)]
+    [InlineData("TStat", "1,2,3\n1,2,3\n1,2,3\n1,2,3", double.NaN)]
+    [InlineData("TTest", "1,2,2,3\n1,2,2,3\n1,2,2,3\n1,2,2,3", double.NaN)]
+    [InlineData("WgtStdev", "5,0\n1,1\n3,1\n4,1", 1.5275)]
+    [InlineData("WgtVar", "5,0\n1,1\n3,1\n4,1", 2.3333)]
+    [InlineData("WgtAvg", "1,1\n3,-1", double.MinValue)]
     public void MendedRulesHold(string aggregate, string rows, double expected)
     {
         Sql.Near(Sql.Rows(rows, "aggregate", aggregate), 4, expected);
