@@ -95,9 +95,9 @@ namespace SQLStatistics
 			// f1 = (n+1)n(n-1)/((n-2)(n-3)); f1·M4/M2² - f2 is the sample excess kurtosis.
 			double f1 = ((n + 1d) * n * (n - 1d)) / ((n - 2d) * (n - 3d));
 			double f2 = (3d * (n - 1d) * (n - 1d)) / ((n - 2d) * (n - 3d));
-			double skw = (f1 / M2) * ((M4 / M2)) - f2;
+			double excess = (f1 / M2) * ((M4 / M2)) - f2;
 			// Adding 3 turns excess kurtosis into plain kurtosis.
-			return new SqlDouble(skw + 3);
+			return new SqlDouble(excess + 3);
 		}
 	}
 }

@@ -95,8 +95,8 @@ namespace SQLStatistics
 			// The result is f1·M4/M2² - f2, the sample excess kurtosis, with no +3.
 			double f1 = ((n + 1d) * n * (n - 1d)) / ((n - 2d) * (n - 3d));
 			double f2 = (3d * (n - 1d) * (n - 1d)) / ((n - 2d) * (n - 3d));
-			double skw = (f1 / M2) * ((M4 / M2)) - f2;
-			return new SqlDouble(skw);
+			double excess = (f1 / M2) * ((M4 / M2)) - f2;
+			return new SqlDouble(excess);
 		}
 	}
 }
