@@ -172,7 +172,7 @@ namespace SQLStatistics
         public void Write(BinaryWriter w)
         {
             w.Write(theNumbers.Count);
-            foreach (double cursor in theNumbers) { double x = (double)cursor; w.Write(x); }
+            foreach (double cursor in theNumbers) w.Write(cursor);
         }
 
         // Read in the contents of the array in the correct order.
@@ -237,7 +237,7 @@ namespace SQLStatistics
         public void Write(BinaryWriter w)
         {
             w.Write(theNumbers.Count);
-            foreach (double cursor in theNumbers) { double x = (double)cursor; w.Write(x); }
+            foreach (double cursor in theNumbers) w.Write(cursor);
         }
 
         // Read in the contents of the array in the correct order.
@@ -306,7 +306,7 @@ namespace SQLStatistics
         public void Write(BinaryWriter w)
         {
             w.Write(theNumbers.Count);
-            foreach (double cursor in theNumbers) { double x = (double)cursor; w.Write(x); }
+            foreach (double cursor in theNumbers) w.Write(cursor);
         }
 
         // Read in the contents of the array in the correct order.
@@ -393,7 +393,7 @@ namespace SQLStatistics
             // order.
             w.Write(discardpc);
             w.Write(theNumbers.Count);
-            foreach (double cursor in theNumbers) { double x = (double)cursor; w.Write(x); }
+            foreach (double cursor in theNumbers) w.Write(cursor);
         }
 
         // Read in the contents of the array in the correct order.
