@@ -35,7 +35,7 @@ namespace SQLStatistics
             {
                 throw new Exception("WgtStdev: null value encountered - all weights and values must be non-null");
             }
-            double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
+            double temp_sumweight = this.sumweight + weight.Value; // counts
             // S must use the old sumweight and the diff from the old mean, so it is updated before
             // either is overwritten. Example: rows (2,1) then (4,3) give R = 2*3/4 = 1.5, S = 0 +
             // 1*2*1.5 = 3, mean = 3.5 and sumweight = 4.
@@ -107,7 +107,7 @@ namespace SQLStatistics
             {
                 throw new Exception("WgtStdevP: null value encountered - all weights and values must be non-null");
             }
-            double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
+            double temp_sumweight = this.sumweight + weight.Value; // counts
             double diff = value.Value - this.mean;
             double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;

@@ -34,7 +34,7 @@ namespace SQLStatistics
             {
                 throw new Exception("WgtVar: null value encountered - all weights and values must be non-null");
             }
-            double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
+            double temp_sumweight = this.sumweight + weight.Value; // counts
             // Order matters here: S uses sumweight and diff from before this row. The first row
             // leaves S at 0 because the old sumweight is 0.
             double diff = value.Value - this.mean;
@@ -105,7 +105,7 @@ namespace SQLStatistics
             {
                 throw new Exception("WgtVarP: null value encountered - all weights and values must be non-null");
             }
-            double temp_sumweight = this.sumweight + weight.Value; // counts; add for now to avoid special check (if weight.Value==0) later
+            double temp_sumweight = this.sumweight + weight.Value; // counts
             double diff = value.Value - this.mean;
             double R = weight.Value == 0 ? 0 : diff*weight.Value/temp_sumweight;
             S = S + sumweight*diff*R;

@@ -71,11 +71,11 @@ namespace SQLStatistics
 				m_null = false;
 			}
 
-            // Combines two partial moment sets; M4 and M3 use the old M2 and M3, so M2 must be
-            // updated last.
             if (Group.n == 0){
                 return;
             }
+            // Combines two partial moment sets; M4 and M3 use the old M2 and M3, so M2 must be
+            // updated last.
             double deltaMu = Group.mu - this.mu;
             double deltaMu_div_new_n = deltaMu / (Group.n + n);
 

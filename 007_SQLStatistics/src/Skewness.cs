@@ -58,7 +58,7 @@ namespace SQLStatistics
 				m_null = false;
 			}
 
-            if (Group.n == 0){
+			if (Group.n == 0){
 				return;
 			}
 
