@@ -496,10 +496,10 @@ public struct Matrix : INullable, IBinarySerialize
         static Matrix _Clone(Matrix a)
     {
         SQLMath.MathFunctions.ValidateKey();
-        // A new list is built, but it holds the same Element objects as a.matrix.
+        // A new list of new Element objects is built, so changing the copy leaves a as it was.
         return new Matrix()
         {
-            matrix = new List<Element>(a.matrix),
+            matrix = a.matrix.ConvertAll(e => new Element(e.row, e.col, e.value)),
             ncols = a.ncols,
             nrows = a.nrows,
             m_Null = a.m_Null
@@ -595,7 +595,7 @@ public struct Matrix : INullable, IBinarySerialize
                     if (l < h) return result;
                 }
             }
-            if (i != r) result.SwapRows(i, r);
+            if (i != r) result = result.SwapRows(i, r);
             double f = result.At(r, h);
             // The pivot value f is read before the loop, so dividing the row by it leaves At(r,h)
             // equal to 1.

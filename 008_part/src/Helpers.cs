@@ -58,6 +58,8 @@ public class Tuples
             case "Int64": return r.ReadInt64();
             case "Single": return r.ReadSingle();
             case "String": return r.ReadString();
+            case "Byte[]": return r.ReadBytes(r.ReadInt32());
+            case "Char[]": return r.ReadChars(r.ReadInt32());
             default: return null;
         }
     }
@@ -98,6 +100,9 @@ public class Tuples
                 case "Int64": w.Write((Int64)o); break;
                 case "Single": w.Write((Single)o); break;
                 case "String": w.Write((String)o); break;
+                // An array is written as its length, then its items.
+                case "Byte[]": w.Write(((byte[])o).Length); w.Write((byte[])o); break;
+                case "Char[]": w.Write(((char[])o).Length); w.Write((char[])o); break;
                 // An unlisted type writes its name and no payload. ReadValue's default case reads
                 // nothing more and returns null, so such a slot comes back as null.
                 default:
@@ -204,10 +209,12 @@ public class Tuples
             case "Int64": return new SqlInt64((Int64)o);
             case "Single": return new SqlSingle((Single)o);
             case "String": return new SqlString((String)o);
+            case "Byte[]": return new SqlBinary((byte[])o);
+            case "Char[]": return new SqlChars((char[])o);
             default:
                 {
-                    // Only the eleven basic types that write can store are mapped. Any other type
-                    // held in a slot throws here.
+                    // Only the types that write can store are mapped. Any other type held in a
+                    // slot throws here.
                     throw new Exception(String.Format("Object of type {0:G} has no equivalent SQL type", o.GetType().Name));
                 }
         }
@@ -229,8 +236,8 @@ public class Tuples
             case "SqlBinary": return ((SqlBinary)o).Value;
             case "SqlBoolean": return ((SqlBoolean)o).Value;
             case "SqlByte": return ((SqlByte)o).Value;
-            // SqlBytes and SqlChars yield arrays. Those types have no case in write or
-            // GetSqlValue.
+            // SqlBinary, SqlBytes and SqlChars yield arrays, which come back as SqlBinary and
+            // SqlChars.
             case "SqlBytes": return ((SqlBytes)o).Value;
             case "SqlChars": return ((SqlChars)o).Value;
             case "SqlDateTime": return ((SqlDateTime)o).Value;

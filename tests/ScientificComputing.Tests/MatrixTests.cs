@@ -55,12 +55,21 @@ public class MatrixTests
     [InlineData("1,2/3,4", "ScaleRow 1 2", "2,4/3,4")]
     [InlineData("1,2/3,4", "ScaleColumn 2 3", "1,6/3,12")]
     [InlineData("1,2,3/4,5,6", "RREchelon", "1,0,-1/0,1,2")]
+    [InlineData("0,1,2/1,0,3", "RREchelon", "1,0,3/0,1,2")]
     [InlineData("2,0/0,4", "Inverse", "0.5,0/0,0.25")]
     [InlineData("1,2/3,4", "Inverse", "-2,1/1.5,-0.5")]
     public void MatrixOperations(string text, string call, string expected)
     {
         string[] args = new[] { "type", "Matrix", text }.Concat(call.Split(' ')).ToArray();
         Assert.Equal(expected, M(Sql.Run(args)));
+    }
+
+    [Fact]
+    public void OperationsLeaveTheirMatrixAsItWas()
+    {
+        Matrix m = Matrix.Parse("0,1/2,3");
+        m.Transpose(); m.Scale(2); m.ScaleRow(1, 3); m.SwapRows(1, 2); m.RREchelon(); m.Inverse();
+        Assert.Equal("0,1/2,3", M(m.ToString()));
     }
 
     [Fact]

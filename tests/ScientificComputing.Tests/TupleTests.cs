@@ -1,3 +1,5 @@
+using System.Data.SqlTypes;
+using System.IO;
 using Xunit;
 
 public class TupleTests
@@ -44,6 +46,17 @@ public class TupleTests
         Assert.Equal("1, 2, 3, 4", Sql.Run("function", "CreateQuad", "1", "2", "3", "4"));
         Assert.Equal("1, 2, 3, 4, 5", Sql.Run("function", "CreateQuintuple", "1", "2", "3", "4", "5"));
         Assert.Equal("1, 2, 3, 4, 5, 6", Sql.Run("function", "CreateSextuple", "1", "2", "3", "4", "5", "6"));
+    }
+
+    [Fact]
+    public void BinaryAndCharacterSlotsSurviveStorage()
+    {
+        MemoryStream stream = new MemoryStream();
+        new SqlPair(new SqlBinary(new byte[] { 1, 2 }), new SqlChars("ab".ToCharArray())).Write(new BinaryWriter(stream));
+        SqlPair loaded = new SqlPair();
+        loaded.Read(new BinaryReader(new MemoryStream(stream.ToArray())));
+        Assert.Equal(new byte[] { 1, 2 }, ((SqlBinary)loaded.FirstValue).Value);
+        Assert.Equal("ab", new string(((SqlChars)loaded.SecondValue).Value));
     }
 
     [Fact]
